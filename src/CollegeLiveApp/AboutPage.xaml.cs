@@ -1,6 +1,4 @@
 using Android.Content;
-using Android.Locations;
-using CollegeLiveApp.RetrofitServices.InfrastructureElements;
 using Newtonsoft.Json;
 
 namespace CollegeLiveApp;

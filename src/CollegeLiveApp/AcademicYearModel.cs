@@ -1,5 +1,3 @@
-using CollegeLiveCore.Models;
-using Maui.FixesAndWorkarounds;
 using Newtonsoft.Json;
 using SELDEVEX;
 using System.Net.Http.Headers;

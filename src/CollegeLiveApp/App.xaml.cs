@@ -1,4 +1,3 @@
-using Maui.FixesAndWorkarounds;
 using SELDEVEX;
 
 namespace CollegeLiveApp

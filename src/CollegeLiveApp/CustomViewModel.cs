@@ -467,6 +467,33 @@ namespace CollegeLiveApp
     }
 
     /// <summary>
+    /// One row of a dashboard section grid; GridColumn.ColumnID names the property a column shows.
+    /// </summary>
+    public class DashboardSectionGridView
+    {
+        public string String1 { get; set; }
+        public string String2 { get; set; }
+        public string String3 { get; set; }
+        public string String4 { get; set; }
+        public string String5 { get; set; }
+        public string String6 { get; set; }
+        public string String7 { get; set; }
+        public string String8 { get; set; }
+        public string String9 { get; set; }
+        public string String10 { get; set; }
+        public bool? Boolean1 { get; set; }
+        public bool? Boolean2 { get; set; }
+        public bool? Boolean3 { get; set; }
+        public bool? Boolean4 { get; set; }
+        public bool? Boolean5 { get; set; }
+        public bool? Boolean6 { get; set; }
+        public bool? Boolean7 { get; set; }
+        public bool? Boolean8 { get; set; }
+        public bool? Boolean9 { get; set; }
+        public bool? Boolean10 { get; set; }
+    }
+
+    /// <summary>
     /// Class GridFilter: GridFilter.cs
     /// </summary>
     public class GridFilter

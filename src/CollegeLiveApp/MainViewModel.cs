@@ -9,9 +9,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Newtonsoft.Json;
-using static SELDEVEX.ClassHelper;
-using CollegeAppLive;
-using SmartLearnAPI.CommonModels;
 
 namespace CollegeLiveApp
 {
@@ -128,7 +125,7 @@ namespace CollegeLiveApp
         /// </summary>
         public async Task<List<vNotificationView>> GetNotifications()
         {
-			HttpResponseMessage response = await SELDEVEX.WebAPIRequestHelper.GetRequestAsync("NotificationLive", "GetNotificationList", null);
+			HttpResponseMessage response = await SELDEVEX.WebAPIRequestHelper.GetRequestAsync("NotificationLive", "GetNotificationList", null, true);
 			if (response.IsSuccessStatusCode)
 			{
 				return JsonConvert.DeserializeObject<List<vNotificationView>>(await response.Content.ReadAsStringAsync());

@@ -1,6 +1,5 @@
 using SELDEVEX.Builders;
 using Newtonsoft.Json;
-using CollegeLiveApp.Services;
 
 namespace CollegeLiveApp
 {

@@ -24,7 +24,7 @@ public partial class MenuPage : PageLayout
         menuBuilder.CreateMenu();
         SetNotLoggedIn();
         btnSearch.BackgroundColor = Color.FromArgb(Task.Run(async () => await SELDEVEX.SecureStorageHelper.GetThemeTertiaryColourNL()).Result);
-        RefreshView.Command = new Command(delegate
+        RefreshView.Command = new Command(delegate ()
         {
             // Refreshing replaces the whole page with a fresh unfiltered MenuPage, which drops any
             // search text and rebuilds the menu.

@@ -1,5 +1,3 @@
-using SELDEVEX = SchoolLive.Frontend;
-
 namespace CollegeLiveApp;
 
 public partial class PageLayout : ContentPage

@@ -59,7 +59,7 @@ namespace SELDEVEX
         {
             // Splits before a capital that starts a word, keeping acronyms together:
             // "StudentIDNumber" becomes "Student ID Number".
-            return string.Join(" ", Regex.Split(StringToSplit, "(?<!^)(?=[A-Z](?![A-Z]|$))"));
+            return string.Join(" ", Regex.Split(StringToSplit, "(?<!^)(?:(?<=[a-z])(?=[A-Z])|(?=[A-Z][a-z]))"));
         }
 
         public static bool IsNumeric(string input)

@@ -37,7 +37,7 @@ namespace SELDEVEX
                 byte[] encryptedBuffer = Convert.FromBase64String(base64CipherText);
                 lock (l_lockObject)
                 {
-                    var keyStorage = new AndroidKeyStore(Microsoft.Maui.ApplicationModel.Platform.AppContext, Alias, false);
+                    var keyStorage = new AndroidKeyStore(Android.App.Application.Context, Alias, false);
                     value = keyStorage.Decrypt(encryptedBuffer);
                 }
             }

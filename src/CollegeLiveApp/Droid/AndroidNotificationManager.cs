@@ -1,10 +1,8 @@
 using Android.App;
 using Android.Content;
-using Android.Content.Res;
 using Android.OS;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;
-using AndroidX.Core.Content.Resources;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Graphics;
 

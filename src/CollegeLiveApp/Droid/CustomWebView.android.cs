@@ -1,4 +1,3 @@
-using Android.Views;
 using Android.Webkit;
 
 namespace CollegeLiveApp.Droid
@@ -14,7 +13,7 @@ namespace CollegeLiveApp.Droid
         /// <summary>
         /// async void is required by the override; the base call runs only after the wait below.
         /// </summary>
-        public override async void OnPageFinished(WebView view, string? url)
+        public override async void OnPageFinished(Android.Webkit.WebView view, string? url)
         {
             if (this.CustomWebView is not null)
             {

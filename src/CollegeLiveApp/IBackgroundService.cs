@@ -1,0 +1,7 @@
+namespace CollegeLiveApp
+{
+    public interface IBackgroundService
+    {
+        void StartBackGroundService();
+    }
+}
