@@ -24,6 +24,7 @@ namespace DeviceStandIn
             Install(typeof(DeviceDisplay), "SetCurrent", new DeviceDisplayImpl());
             Install(typeof(AppInfo), "SetCurrent", new AppInfoImpl());
             versionTracking.Track();
+            Microsoft.Maui.Controls.DependencyService.Register<Microsoft.Maui.Controls.Internals.IFontNamedSizeService, FontNamedSizes>();
         }
 
         static void Install(Type type, string method, object implementation) =>
@@ -152,6 +153,21 @@ namespace DeviceStandIn
         public bool KeepScreenOn { get; set; }
         public DisplayInfo MainDisplayInfo => new(1080, 2340, 2.75, DisplayOrientation.Portrait, DisplayRotation.Rotation0, 60);
         public event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged { add { } remove { } }
+    }
+
+    /// <summary>Android's named font sizes (FontSize="Large" and the like), in device-independent units.</summary>
+    class FontNamedSizes : Microsoft.Maui.Controls.Internals.IFontNamedSizeService
+    {
+        public double GetNamedSize(Microsoft.Maui.Controls.NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+        {
+            Microsoft.Maui.Controls.NamedSize.Micro => 10,
+            Microsoft.Maui.Controls.NamedSize.Small => 14,
+            Microsoft.Maui.Controls.NamedSize.Medium => 17,
+            Microsoft.Maui.Controls.NamedSize.Large => 22,
+            Microsoft.Maui.Controls.NamedSize.Title => 24,
+            Microsoft.Maui.Controls.NamedSize.Caption => 12,
+            _ => 14,
+        };
     }
 
     class AppInfoImpl : IAppInfo

@@ -115,6 +115,7 @@ namespace DeviceStandIn
                 Button b => Quote(b.Text) + enabled,
                 ImageButton b => Quote(Source(b.Source)) + enabled,
                 Image i => Quote(Source(i.Source)),
+                Label l when string.IsNullOrEmpty(l.FormattedText?.ToString() ?? l.Text) => null,
                 Label l => Quote(l.FormattedText?.ToString() ?? l.Text) + (l.FormattedText?.Spans.Any(s => s.GestureRecognizers.Count > 0) == true ? " (link)" : "") + taps,
                 Entry e => $"= {Quote(e.IsPassword && !string.IsNullOrEmpty(e.Text) ? new string('*', e.Text.Length) : e.Text)} (placeholder {Quote(e.Placeholder)})" + enabled,
                 Editor e => $"= {Quote(e.Text)} (placeholder {Quote(e.Placeholder)})" + enabled,
