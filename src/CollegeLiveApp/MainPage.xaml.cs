@@ -322,6 +322,7 @@ namespace CollegeLiveApp
                     HeightRequest = 40
                 };
                 AttachmentList.Add(lblAttachment, 2, RowCounter);
+                RowCounter++;
             }
             MainThread.BeginInvokeOnMainThread(() =>
             {

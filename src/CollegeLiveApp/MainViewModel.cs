@@ -67,6 +67,7 @@ namespace CollegeLiveApp
                     // The unopened count is taken before the search filter, so the stored badge
                     // count reflects all fetched notices, not just the matching ones.
                     int UnOpened = Notifications.Where(a => a.HasOpened == false).Count();
+                    await SetNotificationDisplayValues();
                     if (!string.IsNullOrEmpty(SearchText.Text))
 					{
                         string Text = SearchText.Text;
@@ -96,6 +97,39 @@ namespace CollegeLiveApp
 				});
 			});
 		}
+
+        /// <summary>
+        /// Hands the staff photos, reply options, theme colours and screen width on to each
+        /// notification, and sets what its card shows now: each part it allows once it has been
+        /// opened, and only the open button while it has not.
+        /// </summary>
+        async Task SetNotificationDisplayValues()
+        {
+            Color PrimaryColour = Color.FromArgb(await SELDEVEX.SecureStorageHelper.GetThemePrimaryColourNL());
+            Color TertiaryColour = Color.FromArgb(await SELDEVEX.SecureStorageHelper.GetThemeTertiaryColourNL());
+            foreach (var Notification in Notifications)
+            {
+                Notification.CreatedByStaffPhoto = NotificationStaffPhotos?.Where(a => a.CreatedByUserID == Notification.CreatedByUserID).FirstOrDefault()?.CreatedByStaffPhoto;
+                Notification.NotificationReplyOptionValues = NotificationReplyOptionValues.Where(a => a.NotificationReplyOptionID == Notification.NotificationReplyOptionID && a.NotificationReplyOptionValueEnabled).ToList();
+                Notification.SelectedNotificationReplyOptionValue = Notification.NotificationReplyOptionValues.Where(a => a.NotificationReplyOptionValueID == Notification.NotificationReplyOptionValueID).FirstOrDefault();
+                Notification.NotificationAge = SELDEVEX.CodeLibrary.DateAge(Notification.SentDate.Value, false, false);
+                Notification.NotificationTextPlain = SELDEVEX.CodeLibrary.RemoveHTML(Notification.NotificationText);
+                Notification.PrimaryColour = PrimaryColour;
+                Notification.TertiaryColour = TertiaryColour;
+                // The three title columns share the card between its two 0.1* edge columns.
+                Notification.NotificationTitleWidth = ScreenWidth * 0.8 / 3;
+                Notification.HasNotOpened = !Notification.HasOpened;
+                Notification.HasShowMore = Notification.NotificationText.Contains("<");
+                Notification.HasDownloads = Notification.CountOfAttachment > 0;
+                Notification.DownloadText = "Attachments (" + Notification.CountOfAttachment + ")";
+                Notification.CanSendReply = Notification.CanSendReplyText || Notification.CanSendReplyOption;
+                Notification.ShowMoreShow = Notification.HasOpened && Notification.HasShowMore;
+                Notification.DownloadShow = Notification.HasOpened && Notification.HasDownloads;
+                Notification.ReplyTextShow = Notification.HasOpened && Notification.CanSendReplyText;
+                Notification.ReplyOptionShow = Notification.HasOpened && Notification.CanSendReplyOption;
+                Notification.ReplyShow = Notification.HasOpened && Notification.CanSendReply;
+            }
+        }
 
         /// <summary>
         /// Repeats the constructor's fetch, count and filter without touching any control; it

@@ -73,7 +73,11 @@ namespace DeviceStandIn
             if (element is ListView list)
             {
                 var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-                for (int i = 0; i < items.Count; i++) yield return items[i] is ViewCell cell ? cell.View : items[i];
+                for (int i = 0; i < items.Count; i++)
+                {
+                    Learn(items[i]);
+                    yield return items[i] is ViewCell cell ? cell.View : items[i];
+                }
                 yield break;
             }
             if (element is CollectionView collection)
