@@ -48,9 +48,9 @@ namespace DeviceStandIn
 
     class PreferencesImpl : IPreferences
     {
-        static readonly Dictionary<string, Store> stores = new();
+        readonly Dictionary<string, Store> stores = new();
 
-        static Store For(string sharedName)
+        Store For(string sharedName)
         {
             string name = string.IsNullOrEmpty(sharedName) ? Phone.PackageName + "_preferences" : sharedName;
             lock (stores)
@@ -66,10 +66,10 @@ namespace DeviceStandIn
         public void Clear(string sharedName = null) => For(sharedName).Update(v => v.Clear());
 
         public void Set<T>(string key, T value, string sharedName = null) =>
-            For(sharedName).Update(v => { if (value == null) v.Remove(key); else v[key] = JsonSerializer.Serialize(value); });
+            For(sharedName).Update(v => { if (value == null) v.Remove(key); else v[key] = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture); });
 
         public T Get<T>(string key, T defaultValue, string sharedName = null) =>
-            For(sharedName).Read().TryGetValue(key, out var json) ? JsonSerializer.Deserialize<T>(json) : defaultValue;
+            For(sharedName).Read().TryGetValue(key, out var text) ? (T)Convert.ChangeType(text, typeof(T), System.Globalization.CultureInfo.InvariantCulture) : defaultValue;
     }
 
     class SecureStorageImpl : ISecureStorage

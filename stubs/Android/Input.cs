@@ -77,6 +77,7 @@ namespace DeviceStandIn
         {
             var pending = alert ?? throw new InvalidOperationException("no alert is showing");
             alert = null;
+            UI.WaitForUser(false);
             UI.Invoke(() => pending.SetResult(yes));
         }
 
@@ -117,8 +118,16 @@ namespace DeviceStandIn
             _ => null,
         };
 
+        /// <summary>What a finger on the element reaches: the element, or the nearest parent that takes taps.</summary>
+        static bool Tappable(Element e) => e is Button or ImageButton or CheckBox || e.Parent is ListView ||
+            e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() ||
+            e is Label l && l.FormattedText?.Spans.Any(s => s.GestureRecognizers.Count > 0) == true;
+
         static void Perform(string verb, Element target, string value)
         {
+            if (verb == "tap")
+                for (var e = target; e != null && e is not Page; e = e.Parent)
+                    if (Tappable(e)) { target = e; break; }
             switch (verb, target)
             {
                 case ("tap", Button b): b.SendClicked(); break;

@@ -21,6 +21,7 @@ namespace DeviceStandIn
         internal static void ShowAlert(AlertArguments arguments)
         {
             alert = arguments;
+            UI.WaitForUser(true);
             Print($"ALERT {arguments.Title}: {arguments.Message} [yes: {arguments.Accept} / no: {arguments.Cancel}]");
         }
 

@@ -9,7 +9,10 @@ namespace DeviceStandIn
     {
         readonly BlockingCollection<Action> queue = new();
         readonly Thread thread;
-        int pending, operations;
+        int pending, operations, waitingOnUser;
+
+        /// <summary>Async work that waits for the user (an alert's answer) does not keep the thread busy.</summary>
+        public void WaitForUser(bool waiting) => Interlocked.Add(ref waitingOnUser, waiting ? 1 : -1);
 
         public UiThread()
         {
@@ -63,7 +66,7 @@ namespace DeviceStandIn
             while (Environment.TickCount64 < deadline && quiet < 5)
             {
                 Thread.Sleep(20);
-                quiet = Volatile.Read(ref pending) == 0 && Volatile.Read(ref operations) <= 0 ? quiet + 1 : 0;
+                quiet = Volatile.Read(ref pending) == 0 && Volatile.Read(ref operations) - Volatile.Read(ref waitingOnUser) <= 0 ? quiet + 1 : 0;
             }
         }
 

@@ -14,9 +14,12 @@ public static class WebApiServer
     {
         var builder = WebApplication.CreateBuilder(args);
         if (string.IsNullOrEmpty(builder.Configuration["urls"])) builder.WebHost.UseUrls("http://localhost:5080");
+        builder.Logging.AddFilter("Microsoft", LogLevel.Warning);
         builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
+        var state = new State(builder.Configuration["Seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json"), builder.Configuration["MinimumAppVersion"]);
+        builder.Services.AddSingleton(state);
         var app = builder.Build();
-        var state = new State(builder.Configuration["Seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json"), builder.Configuration["MinimumAppVersion"], app.Logger);
+        state.Logger = app.Logger;
 
         // Every request: the app version check, then the signed-in user from the token.
         app.Use(async (context, next) =>
@@ -67,7 +70,7 @@ public record Call(State State, JsonObject User, string YearHeader, string Stude
 public class State
 {
     readonly object gate = new();
-    readonly ILogger log;
+    public ILogger Logger { get; set; }
     public JsonObject Seed { get; }
     public Version MinimumAppVersion { get; }
     public List<(int Id, string Code, int Offset)> Years { get; } = new();
@@ -75,9 +78,8 @@ public class State
     readonly Dictionary<string, int> tokens = new();
     int nextId = 1000;
 
-    public State(string seedPath, string minimumAppVersion, ILogger log)
+    public State(string seedPath, string minimumAppVersion)
     {
-        this.log = log;
         Seed = JsonNode.Parse(File.ReadAllText(seedPath)).AsObject();
         MinimumAppVersion = Version.Parse(minimumAppVersion ?? (string)Seed["Organisation"]["MinimumAppVersion"]);
         // Academic years run August to July; the seed names them by offset from the current one.
@@ -90,7 +92,7 @@ public class State
     public int YearID(int offset) => Years.Single(y => y.Offset == offset).Id;
     public T Lock<T>(Func<T> work) { lock (gate) return work(); }
     public int NewId() => Interlocked.Increment(ref nextId);
-    public void Log(string message) => log.LogInformation("{Message}", message);
+    public void Log(string message) => Logger.LogInformation("{Message}", message);
 
     public JsonArray List(string name) => Seed[name] as JsonArray ?? (JsonArray)(Seed[name] = new JsonArray());
 
