@@ -161,7 +161,7 @@ namespace DeviceStandIn
 
         static void Select(CollectionView c, string value, bool on)
         {
-            var item = ((System.Collections.IEnumerable)c.ItemsSource).Cast<object>().FirstOrDefault(i => i?.ToString() == value)
+            var item = ((System.Collections.IEnumerable)c.ItemsSource).Cast<object>().FirstOrDefault(i => ItemText(c, i) == value)
                 ?? throw new ArgumentException($"{value} is not in the list");
             if (c.SelectionMode == SelectionMode.Multiple)
             {

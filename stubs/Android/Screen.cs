@@ -122,14 +122,14 @@ namespace DeviceStandIn
                 Image i => Quote(Source(i.Source)),
                 Label l when string.IsNullOrEmpty(l.FormattedText?.ToString() ?? l.Text) => null,
                 Label l => Quote(l.FormattedText?.ToString() ?? l.Text) + (l.FormattedText?.Spans.Any(s => s.GestureRecognizers.Count > 0) == true ? " (link)" : "") + taps,
-                Entry e => $"= {Quote(e.IsPassword && !string.IsNullOrEmpty(e.Text) ? new string('*', e.Text.Length) : e.Text)} (placeholder {Quote(e.Placeholder)})" + enabled,
-                Editor e => $"= {Quote(e.Text)} (placeholder {Quote(e.Placeholder)})" + enabled,
+                Entry e => $"= {Quote(e.IsPassword && !string.IsNullOrEmpty(e.Text) ? new string('*', e.Text.Length) : e.Text ?? "")} (placeholder {Quote(e.Placeholder)})" + enabled,
+                Editor e => $"= {Quote(e.Text ?? "")} (placeholder {Quote(e.Placeholder)})" + enabled,
                 Picker p => $"{Quote(p.Title)} = {Quote(p.SelectedItem == null ? null : p.ItemDisplayBinding == null ? p.SelectedItem.ToString() : p.Items.ElementAtOrDefault(p.SelectedIndex))} of [{string.Join(" | ", p.Items)}]" + enabled,
                 CheckBox c => (c.IsChecked ? "[x]" : "[ ]") + enabled,
                 DatePicker d => $"= {d.Date:yyyy-MM-dd}" + enabled,
                 TimePicker t => $"= {t.Time:hh\\:mm}" + enabled,
-                WebView w => $"{(w.Source is HtmlWebViewSource h ? "html " + Quote(CollapseSpace(h.Html)) : "url " + (w.Source as UrlWebViewSource)?.Url)} (height {w.HeightRequest})",
-                CollectionView c => $"({(c.SelectionMode == SelectionMode.None ? "" : c.SelectionMode + " select, ")}selected: {string.Join(", ", Selected(c).Select(i => i?.ToString()))})",
+                WebView w => $"{(w.Source is HtmlWebViewSource h ? "html " + Quote(CollapseSpace(h.Html)) : "url " + Quote((w.Source as UrlWebViewSource)?.Url))} (height {w.HeightRequest})",
+                CollectionView c => $"({(c.SelectionMode == SelectionMode.None ? "" : c.SelectionMode + " select, ")}selected: {string.Join(", ", Selected(c).Select(i => ItemText(c, i)))})",
                 ListView => "",
                 RefreshView r => r.IsRefreshing ? "(refreshing)" : "(pull to refresh)",
                 ActivityIndicator a => a.IsRunning ? "(busy)" : null,
@@ -138,6 +138,12 @@ namespace DeviceStandIn
                 _ => null,
             };
         }
+
+        /// <summary>What the user reads on an item: the first text of its realised view.</summary>
+        static string ItemText(CollectionView c, object item) =>
+            collectionItems.TryGetValue(c, out var views) && item != null && views.TryGetValue(item, out var view) &&
+            ((IVisualTreeElement)view).GetVisualTreeDescendants().OfType<Label>().FirstOrDefault(l => !string.IsNullOrEmpty(l.Text)) is Label label
+                ? label.Text : item?.ToString();
 
         static IEnumerable<object> Selected(CollectionView c) =>
             c.SelectionMode == SelectionMode.Multiple ? c.SelectedItems ?? new List<object>() : c.SelectedItem == null ? Array.Empty<object>() : new[] { c.SelectedItem };

@@ -194,4 +194,155 @@ public class JobTests
 
         Assert.Contains("OPEN https://www.example.org/calendar", session.Do("tap " + urlButton));
     }
+
+    [Fact]
+    public void MenuTilesSearchAndTheirPages()
+    {
+        using var session = new Session();
+        string screen = session.Do("tap btnMainMenu");
+        Assert.Contains("You are not currently logged in.", screen);
+        Assert.Contains("\"Student Info\"", screen);
+        Assert.DoesNotContain("Timetable", screen);
+        Assert.Contains("OPEN https://www.example.org/college", session.Do("tap College Website"));
+
+        session.Do("tap btnLogin");
+        session.SignIn();
+        screen = session.Do("tap btnMainMenu");
+        Assert.DoesNotContain("You are not currently logged in.", screen);
+        Assert.Contains("\"Timetable\"", screen);
+        Assert.Contains("Student: Tom Smith", screen);
+
+        session.Do("type SearchMenu ABSENCE");
+        screen = session.Do("tap btnSearch");
+        Assert.Contains("\"Forms\"", screen);
+        Assert.DoesNotContain("Timetable", screen);
+
+        screen = session.Do("tap Forms");
+        Assert.Contains("== CustomPage ==", screen);
+        Assert.Contains("#lblPageName \"Forms for Tom Smith\"", screen);
+    }
+
+    [Fact]
+    public void DashboardPagesShowSubMenusLabelsAndGrids()
+    {
+        using var session = new Session();
+        session.SignIn();
+        session.Do("tap btnMainMenu");
+        string screen = session.Do("tap Timetable");
+        Assert.Contains("<h3>Week 1</h3><p>Maths on Monday</p>", screen);
+        Assert.Contains("url \"\\nBring your ID card every day.\"", screen);
+
+        session.Do("tap Back to Main Menu");
+        screen = session.Do("tap Student Info");
+        Assert.Contains("\"Back to Main Menu\"", screen);
+        Assert.Contains("<p>Welcome to student information.</p>", screen);
+        Assert.Contains("\"Attendance\"", screen);
+        Assert.Contains("\"Attendance Detail\"", screen);
+
+        screen = session.Do("tap Attendance");
+        Assert.Contains("\"Back to Student Info Menu\"", screen);
+        Assert.Contains("\"Attendance Detail\"", screen);
+        Assert.Contains("You are viewing student 'Tom Smith'.", screen);
+        Assert.Contains("\"Day: Monday\"", screen);
+        Assert.Contains("\"English\"", screen);
+        Assert.Contains("Button \"Show Attendance summary\"", screen);
+        Assert.DoesNotContain("96%", screen);
+
+        Assert.Contains("\"96%\"", session.Do("tap Show Attendance summary"));
+
+        screen = session.Do($"pick {session.Number("Subject Search...")} Maths");
+        screen = session.Do("tap Search");
+        Assert.Contains("\"Maths\"", screen);
+        Assert.DoesNotContain("\"English\"", screen);
+
+        session.Do($"pick {session.Number("Subject Search...")} Clear Filter");
+        session.Do($"type {session.Number("Search All Data")} lab");
+        screen = session.Do("tap Search");
+        Assert.Contains("\"Science\"", screen);
+        Assert.DoesNotContain("\"Maths\"", screen);
+    }
+
+    [Fact]
+    public void ActionFormChecksRequiredFieldsSavesAndStopsAtTheLimit()
+    {
+        using var session = new Session();
+        session.SignIn();
+        session.Do("tap btnMainMenu");
+        session.Do("tap Forms");
+        Assert.Contains("Required: Reason\\nPlease fill in the required fields", session.Do("tap Submit"));
+        session.Do($"pick {session.Number("Illness | Appointment")} Appointment");
+        session.Do($"select {session.Number("Multiple select")} Maths");
+        Assert.Contains("Recommended: Details\\nIf you still wish to save then press the button again.", session.Do("tap Submitted Unsuccessfully"));
+        Assert.Contains("\"Submitted Successfully\"", session.Do("tap Submitted Unsuccessfully"));
+        var saved = session.Server.Items("Actions").Single();
+        Assert.Equal("Appointment", (string)saved["ActionTabA1"]);
+        Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd"), (string)saved["ActionTabA3"]);
+        Assert.Equal("09:30", (string)saved["ActionTabA4"]);
+        Assert.Equal("Maths", (string)saved["ActionTabA5"]);
+        Assert.Equal("true", (string)saved["ActionTabB1"]);
+
+        string screen = session.Do("refresh RefreshView");
+        Assert.Contains("\"Existing Absence Request - 1\"", screen);
+        Assert.Contains("= \"Appointment\"", screen);
+        session.Do($"type {session.Number("Editor")} Dentist");
+        session.Do($"pick {session.Number("Illness | Appointment")} Appointment");
+        session.Do("tap Submit");
+        screen = session.Do("refresh RefreshView");
+        Assert.Contains("You cannot add another Absence Request - The maximum is 2 Per 7 Day(s)", screen);
+        Assert.Contains("\"Existing Absence Request - 2\"", screen);
+    }
+
+    [Fact]
+    public void AnonymousActionIsKeptOnTheDevice()
+    {
+        using var session = new Session();
+        session.Do("tap btnMainMenu");
+        session.Do("tap Forms");
+        session.Do($"pick {session.Number("Illness | Appointment")} Illness");
+        session.Do($"type {session.Number("Editor")} Flu");
+        Assert.Contains("\"Submitted Successfully\"", session.Do("tap Submit"));
+        Assert.DoesNotContain(session.Server.Items("Actions"), a => a["CreatedByUserID"] != null);
+        Assert.Contains("\"Flu\"", session.Stored("AnonymousActionList"));
+        Assert.Contains("\"Existing Absence Request - 1\"", session.Do("refresh RefreshView"));
+    }
+
+    [Fact]
+    public void EditableSectionSavesAddsAndDeletesRecords()
+    {
+        using var session = new Session();
+        session.SignIn();
+        session.Do("tap btnMainMenu");
+        session.Do("tap Forms");
+        string Field(string label, int nth = 0) => (int.Parse(session.Number($"Label \"{label}\"", nth)) + 1).ToString();
+        session.Do($"type {Field("Contact name")} ");
+        string screen = session.Do($"tap {session.Number("\"Save\"")}");
+        Assert.Contains("\"Saved Unsuccessfully\"", screen);
+        Assert.Contains("Required: Contact name", screen);
+        var contact = session.Server.Items("EditableRecords").First(r => (int)r["ID"] == 1);
+        Assert.Equal("Jane Smith", (string)contact["Input1"]);
+
+        session.Do($"type {Field("Contact name")} John Smith");
+        session.Do($"type {Field("Phone")} ");
+        screen = session.Do($"tap {session.Number("Saved Unsuccessfully")}");
+        Assert.Contains("Recommended: Phone", screen);
+        Assert.Equal("John Smith", (string)contact["Input1"]);
+
+        session.Do($"type {Field("Phone")} 07700 900000");
+        screen = session.Do($"tap {session.Number("\"Saved Successfully\"")}");
+        Assert.DoesNotContain("Recommended: Phone", screen);
+        Assert.Equal("07700 900000", (string)contact["Input3"]);
+
+        session.Do("tap Add New Record");
+        session.Do($"type {Field("Achievement")} Chess club");
+        session.Do($"tap {session.Number("\"Save\"")}");
+        Assert.Contains(session.Server.Items("EditableRecords"), r => (string)r["Input1"] == "Chess club" && (int)r["StudentID"] == 1001);
+
+        screen = session.Do($"tap {session.Number("\"Delete\"", 1)}");
+        Assert.Contains("ALERT Delete Record: Are you sure you wish to delete this record?", screen);
+        Assert.Contains("\"Maths award\"", session.Do("no"));
+        Assert.Contains(session.Server.Items("EditableRecords"), r => (int)r["ID"] == 2);
+        session.Do($"tap {session.Number("\"Delete\"", 1)}");
+        Assert.DoesNotContain("\"Maths award\"", session.Do("yes"));
+        Assert.DoesNotContain(session.Server.Items("EditableRecords"), r => (int)r["ID"] == 2);
+    }
 }

@@ -53,6 +53,10 @@ public sealed class Session : IDisposable
         return Do("tap Login");
     }
 
+    /// <summary>The screen number of the nth element on the last screen whose line holds the text.</summary>
+    public string Number(string text, int nth = 0) =>
+        Phone.Screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith('[') && l.Contains(text)).Select(l => l[1..l.IndexOf(']')]).ElementAt(nth);
+
     public string Stored(string key) => Microsoft.Maui.Storage.SecureStorage.GetAsync(key).GetAwaiter().GetResult();
 
     public void Dispose()
