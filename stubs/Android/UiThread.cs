@@ -1,12 +1,36 @@
 // Stand-in for the device's main (UI) thread and MAUI's dispatcher on it: one thread with a
 // SynchronizationContext, so awaits resume there as on Android. Not Android's Looper.
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using Microsoft.Maui.Dispatching;
 
 namespace DeviceStandIn
 {
     public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
     {
+        /// <summary>Requests the app has sent and not yet had answered, on any thread.</summary>
+        static int requests;
+
+        static UiThread()
+        {
+            DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                    listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
+                    {
+                        if (e.Key.EndsWith("HttpRequestOut.Start")) Interlocked.Increment(ref requests);
+                        else if (e.Key.EndsWith("HttpRequestOut.Stop")) Interlocked.Decrement(ref requests);
+                    }));
+            }));
+        }
+
+        class Observer<T>(Action<T> next) : IObserver<T>
+        {
+            public void OnNext(T value) => next(value);
+            public void OnError(Exception error) { }
+            public void OnCompleted() { }
+        }
+
         readonly BlockingCollection<Action> queue = new();
         readonly Thread thread;
         int pending, operations, waitingOnUser;
@@ -58,7 +82,7 @@ namespace DeviceStandIn
             done.Task.GetAwaiter().GetResult();
         }
 
-        /// <summary>Waits until nothing is queued and no async void work started on the UI thread is running.</summary>
+        /// <summary>Waits until nothing is queued, no request is out and no async void work started on the UI thread is running.</summary>
         public void WaitIdle(int timeoutMs = 15000)
         {
             var deadline = Environment.TickCount64 + timeoutMs;
@@ -66,7 +90,7 @@ namespace DeviceStandIn
             while (Environment.TickCount64 < deadline && quiet < 5)
             {
                 Thread.Sleep(20);
-                quiet = Volatile.Read(ref pending) == 0 && Volatile.Read(ref operations) - Volatile.Read(ref waitingOnUser) <= 0 ? quiet + 1 : 0;
+                quiet = Volatile.Read(ref pending) == 0 && Volatile.Read(ref requests) == 0 && Volatile.Read(ref operations) - Volatile.Read(ref waitingOnUser) <= 0 ? quiet + 1 : 0;
             }
         }
 
