@@ -65,7 +65,7 @@ namespace DeviceStandIn
                 case "token":
                     string token = NewFirebaseToken();
                     Print("FIREBASE new token " + token);
-                    UI.Invoke(() => MessagingService().OnNewToken(token));
+                    Task.Run(() => MessagingService().OnNewToken(token)).Wait();
                     return;
                 case "notification": TapNotification(int.Parse(rest)); return;
             }

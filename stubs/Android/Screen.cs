@@ -28,7 +28,8 @@ namespace DeviceStandIn
         /// <summary>The visible elements of the current page, in tree order.</summary>
         public static IReadOnlyList<Element> Elements => shown;
 
-        public static string NameOf(Element element) => names.GetValueOrDefault(element);
+        /// <summary>The element of the current page with that x:Name, shown or not.</summary>
+        public static Element Named(string name) => names.FirstOrDefault(n => n.Value == name).Key;
 
         /// <summary>Prints the current page, once the UI thread is idle.</summary>
         public static string Render()

@@ -1,6 +1,8 @@
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
 using Xunit;
 
 namespace CollegeLiveApp.Tests;
@@ -65,6 +67,10 @@ public class JobTests
         Assert.Contains("Please Enter a Username", session.Do("tap Login"));
         session.Do("type UserName anna");
         Assert.Contains("Please Enter a Password", session.Do("tap Login"));
+        session.Do("type Password apple");
+        session.Do("offline");
+        Assert.Contains("You have no internet connection. Please check and try to login again.", session.Do("tap Login"));
+        session.Do("online");
         Assert.Contains("Unable to Login with the User Name and Password provided. Please contact City College who can help further.", session.SignIn("anna", "pear"));
         Assert.Contains("== MainPage ==", session.SignIn());
     }
@@ -203,6 +209,7 @@ public class JobTests
         Assert.Contains("You are not currently logged in.", screen);
         Assert.Contains("\"Student Info\"", screen);
         Assert.DoesNotContain("Timetable", screen);
+        session.Do("tap Student Info");
         Assert.Contains("OPEN https://www.example.org/college", session.Do("tap College Website"));
 
         session.Do("tap btnLogin");
@@ -250,10 +257,15 @@ public class JobTests
 
         Assert.Contains("\"96%\"", session.Do("tap Show Attendance summary"));
 
-        screen = session.Do($"pick {session.Number("Subject Search...")} Maths");
+        session.Do($"pick {session.Number("Day Search...")} Day: Monday");
+        screen = session.Do("tap Search");
+        Assert.Contains("\"Science\"", screen);
+        Assert.DoesNotContain("\"English\"", screen);
+        session.Do($"pick {session.Number("Subject Search...")} Maths");
         screen = session.Do("tap Search");
         Assert.Contains("\"Maths\"", screen);
-        Assert.DoesNotContain("\"English\"", screen);
+        Assert.DoesNotContain("\"Science\"", screen);
+        session.Do($"pick {session.Number("Day Search...")} Clear Filter");
 
         session.Do($"pick {session.Number("Subject Search...")} Clear Filter");
         session.Do($"type {session.Number("Search All Data")} lab");
@@ -314,6 +326,8 @@ public class JobTests
         session.Do("tap btnMainMenu");
         session.Do("tap Forms");
         string Field(string label, int nth = 0) => (int.Parse(session.Number($"Label \"{label}\"", nth)) + 1).ToString();
+        Assert.Contains("Picker \"Select An Option...\" = \"Parent\" of [Parent | Guardian | ]", session.Do("show"));
+        Assert.Contains("DatePicker = 2026-10-01", session.Do("show"));
         session.Do($"type {Field("Contact name")} ");
         string screen = session.Do($"tap {session.Number("\"Save\"")}");
         Assert.Contains("\"Saved Unsuccessfully\"", screen);
@@ -344,5 +358,115 @@ public class JobTests
         session.Do($"tap {session.Number("\"Delete\"", 1)}");
         Assert.DoesNotContain("\"Maths award\"", session.Do("yes"));
         Assert.DoesNotContain(session.Server.Items("EditableRecords"), r => (int)r["ID"] == 2);
+    }
+
+    [Fact]
+    public void AcademicYearAndStudentChoiceIsStoredAndSent()
+    {
+        using var session = new Session();
+        session.SignIn("ben", "banana");
+        string current = SELDEVEX.CodeLibrary.GetCurrentAcademicYearCode();
+        int start = int.Parse(current.Split('/')[0]) - 1;
+        string previous = $"{start}/{start + 1}";
+        string screen = session.Do("tap btnAcademicYear");
+        Assert.Contains($"= \"{current}\" of [{previous} | {current}]", screen);
+        Assert.Contains("[Lucy Jones | Max Jones]", screen);
+        session.Do("pick PickerStudentUser Max Jones");
+        session.Do("pick PickerAcademicYear " + previous);
+        screen = session.Do("tap btnUpdateAcademicYear");
+        Assert.Contains($"#btnAcademicYear \"{previous}\"", screen);
+        Assert.Contains("There are no Notifications to display", screen);
+        Assert.Equal("S2002", session.Stored("StudentRef"));
+
+        session.Do("tap btnMainMenu");
+        session.Do("tap Student Info");
+        screen = session.Do("tap Attendance");
+        Assert.Contains($"You are viewing student 'Max Jones'. Please click the '{previous}' button below", screen);
+        Assert.Contains("\"History\"", screen);
+        Assert.DoesNotContain("\"Art\"", screen);
+    }
+
+    [Fact]
+    public void AboutShowsTheAppAndTheLastError()
+    {
+        using var session = new Session();
+        session.SignIn();
+        string screen = session.Do("tap btnInfo");
+        Assert.Contains("\"About the City College Live App\"", screen);
+        Assert.Contains("#lblVersionNumber \"v3.0.0\"", screen);
+        Assert.Contains("brought to you by City College in conjunction", screen);
+        Assert.Contains("#btnTestEnvironment \"Activate 'Use Test Environment' Login Option\"", screen);
+        Assert.Contains("OPEN https://www.brightline-software.example", session.Do("tap btnTorreVan"));
+        Assert.Contains("#lblLastError \"There is no error to show.\"", session.Do("tap btnViewLastError"));
+
+        session.Do("push Trip|Coach leaves at 9");
+        session.Do("tap btnInfo");
+        Assert.Contains("System.Exception: Title: Trip, Body: Coach leaves at 9", session.Do("tap btnViewLastError"));
+    }
+
+    [Fact]
+    public void PageBarThemeButtonsAndProblemBanners()
+    {
+        using var session = new Session();
+        string screen = session.SignIn();
+        Assert.Equal(Color.FromArgb("#DEEAF6"), ((Grid)session.Named("GridTopBar")).BackgroundColor);
+        Assert.Equal(Color.FromArgb("#2E75B6"), ((ImageButton)session.Named("btnInfo")).BackgroundColor);
+        Assert.IsType<StreamImageSource>(((Image)session.Named("NotificationLiveLogo")).Source);
+        Assert.Contains("#WelcomeMessage \"Hi Anna!\"", screen);
+        Assert.Contains($"#btnAcademicYear \"{SELDEVEX.CodeLibrary.GetCurrentAcademicYearCode()}\"", screen);
+        Assert.DoesNotContain("btnLogin", screen);
+
+        Assert.Contains("== AcademicYearPage ==", session.Do("tap btnAcademicYear"));
+        Assert.Contains("== MenuPage ==", session.Do("tap btnMainMenu"));
+        Assert.Contains("== AboutPage ==", session.Do("tap btnInfo"));
+        Assert.Contains("== MainPage ==", session.Do("tap FrameNotification"));
+
+        session.Do("offline");
+        session.Do("tap btnSearch");
+        Assert.Contains("#lblConnectionProblem \"There was a connection error with the server: You have no internet connection.\"", session.Do("tap btnInfo"));
+    }
+
+    [Fact]
+    public void LogOutAsksThenSignsOut()
+    {
+        using var session = new Session();
+        session.SignIn();
+        var anna = session.Server.Items("Users").First();
+        string device = DeviceStandIn.Phone.FirebaseToken();
+        Assert.Contains(anna["FirebaseTokens"].AsArray(), t => (string)t == device);
+
+        Assert.Contains("ALERT Log Out: Are you sure you wish to log out of the App?", session.Do("tap btnLogout"));
+        Assert.Contains("== MainPage ==", session.Do("no"));
+        session.Do("tap btnLogout");
+        string screen = session.Do("yes");
+        Assert.Contains("== LoginPage ==", screen);
+        Assert.DoesNotContain(anna["FirebaseTokens"].AsArray(), t => (string)t == device);
+        Assert.Equal("", session.Stored("AuthenticatonToken"));
+        Assert.Contains("== LoginPage ==", session.Boot());
+    }
+
+    [Fact]
+    public void PushTokensAndMessagesFollowSignIn()
+    {
+        using var session = new Session();
+        Assert.Contains("PERMISSION android.permission.POST_NOTIFICATIONS: granted", session.Printed);
+        Assert.DoesNotContain("NOTIFICATION", session.Do("push Hidden|Not signed in"));
+
+        session.SignIn();
+        var tokens = session.Server.Items("Users").First()["FirebaseTokens"].AsArray();
+        string old = DeviceStandIn.Phone.FirebaseToken();
+        string screen = session.Do("token");
+        string fresh = DeviceStandIn.Phone.FirebaseToken();
+        Assert.Contains(tokens, t => (string)t == fresh);
+        Assert.DoesNotContain(tokens, t => (string)t == old);
+        Assert.Equal(fresh, session.Stored("FirebaseToken"));
+
+        Assert.Contains("NOTIFICATION 0 [HighPriority] Trip: Coach leaves at 9", session.Do("push Trip|Coach leaves at 9"));
+        Assert.Contains("OPEN app MainActivity: title=Trip, message=Coach leaves at 9", session.Do("notification 0"));
+
+        session.Do("offline");
+        session.Do("token");
+        session.Do("online");
+        Assert.Contains("A problem has occurred which may prevent you from receiving push notifications", session.Do("tap btnInfo"));
     }
 }

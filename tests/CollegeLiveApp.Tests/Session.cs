@@ -57,6 +57,9 @@ public sealed class Session : IDisposable
     public string Number(string text, int nth = 0) =>
         Phone.Screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith('[') && l.Contains(text)).Select(l => l[1..l.IndexOf(']')]).ElementAt(nth);
 
+    /// <summary>The element on the current screen with that x:Name.</summary>
+    public Microsoft.Maui.Controls.Element Named(string name) => Phone.Named(name);
+
     public string Stored(string key) => Microsoft.Maui.Storage.SecureStorage.GetAsync(key).GetAwaiter().GetResult();
 
     public void Dispose()
