@@ -356,17 +356,15 @@ static class Api
             var check = RequiredCheck(EditableItems(template), record);
             var level = (int)check["TemplateRequired"];
             if (level == 3) return Results.Json(new { MessageText = check["Message"]?.ToString(), MessageType = 2, RecordID = (int)record["ID"] });
+            int studentId = (int)students[0]["StudentID"], templateId = (int)template["TemplateID"];
             int id = state.Lock(() =>
             {
-                var saved = state.Items("EditableRecords").FirstOrDefault(r => (int)r["ID"] == (int)record["ID"] && (int)r["StudentID"] == (int)students[0]["StudentID"]);
-                if (saved == null)
-                {
-                    if (!(bool)template["AllowMultipleRecords"] && state.Items("EditableRecords").Any(r => (int)r["TemplateID"] == (int)template["TemplateID"] && (int)r["StudentID"] == (int)students[0]["StudentID"]))
-                        saved = state.Items("EditableRecords").First(r => (int)r["TemplateID"] == (int)template["TemplateID"] && (int)r["StudentID"] == (int)students[0]["StudentID"]);
-                    else
-                        state.List("EditableRecords").Add(saved = new JsonObject { ["ID"] = state.NewId(), ["TemplateID"] = (int)template["TemplateID"], ["StudentID"] = (int)students[0]["StudentID"] });
-                }
-                foreach (var item in EditableItems(template)) saved[(string)item["SQLColumnName"]] = Text(record[(string)item["SQLColumnName"]]);
+                // A single-record template keeps one record a student; new records get a new ID.
+                var saved = state.Items("EditableRecords").FirstOrDefault(r => (int)r["TemplateID"] == templateId && (int)r["StudentID"] == studentId
+                    && ((int)r["ID"] == (int)record["ID"] || !(bool)template["AllowMultipleRecords"]));
+                if (saved == null) state.List("EditableRecords").Add(saved = new JsonObject { ["ID"] = state.NewId(), ["TemplateID"] = templateId, ["StudentID"] = studentId });
+                foreach (var item in EditableItems(template).Where(i => (bool?)i["CanView"] != false && (bool?)i["CanEdit"] != false))
+                    saved[(string)item["SQLColumnName"]] = Text(record[(string)item["SQLColumnName"]]);
                 return (int)saved["ID"];
             });
             return Results.Json(level == 2
@@ -406,15 +404,12 @@ static class Api
 
         // The template's 60 inputs: those the seed names, the rest present but not viewable.
         JsonArray EditableItems(JsonObject template) => new(Enumerable.Range(1, 60).Select(n =>
-            (JsonNode)(template["Inputs"].AsArray().FirstOrDefault(i => (int)i["Number"] == n)?.DeepClone().AsObject() ?? new JsonObject { ["CanView"] = false }) is JsonObject item
-                ? WithCode(item, n) : null).ToArray());
-
-        JsonObject WithCode(JsonObject item, int n)
         {
+            var item = template["Inputs"].AsArray().FirstOrDefault(i => (int)i["Number"] == n)?.DeepClone().AsObject() ?? new JsonObject { ["CanView"] = false };
             item["ItemCode"] = "EditableSectionInput" + n;
             item["SQLColumnName"] = "Input" + n;
-            return item;
-        }
+            return (JsonNode)item;
+        }).ToArray());
     }
 
     static bool AddToken(JsonObject user, string token)
