@@ -70,7 +70,6 @@ namespace Android.Content.PM
 
     public class PackageInfo
     {
-        public string PackageName { get; init; }
         public string VersionName { get; init; }
         public int VersionCode { get; init; }
     }
@@ -80,7 +79,7 @@ namespace Android.Content.PM
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
             if (packageName != Phone.PackageName) throw new InvalidOperationException("NameNotFoundException: " + packageName);
-            return new PackageInfo { PackageName = packageName, VersionName = Phone.VersionName, VersionCode = Phone.VersionCode };
+            return new PackageInfo { VersionName = Phone.VersionName, VersionCode = Phone.VersionCode };
         }
     }
 }

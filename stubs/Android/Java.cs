@@ -65,8 +65,6 @@ namespace Java.Security
                 : new Dictionary<string, string>();
         }
 
-        public bool ContainsAlias(string alias) => Keys.ContainsKey(alias);
-
         public IKey GetKey(string alias, char[] password) =>
             Keys.TryGetValue(alias, out var key) ? new Javax.Crypto.Spec.SecretKeySpec(Convert.FromBase64String(key), "AES") : null;
 
