@@ -91,6 +91,7 @@ public class State
 
     public int YearID(int offset) => Years.Single(y => y.Offset == offset).Id;
     public T Lock<T>(Func<T> work) { lock (gate) return work(); }
+    public void Lock(Action work) { lock (gate) work(); }
     public int NewId() => Interlocked.Increment(ref nextId);
     public void Log(string message) => Logger.LogInformation("{Message}", message);
 
@@ -243,7 +244,7 @@ static class Api
                 notification["NotificationReplyOptionValueID"] = (int?)option?["NotificationReplyOptionValueID"];
                 notification["NotificationReplyOptionText"] = (string)option?["NotificationReplyOptionText"];
                 notification["ReplyDate"] = DateTime.Now;
-                return notification["HasReplied"] = true;
+                notification["HasReplied"] = true;
             });
         });
         app.MapPost("/api/NotificationLive/UpdateFirebaseToken", async (HttpContext context) =>
@@ -254,7 +255,7 @@ static class Api
             {
                 var tokens = user["FirebaseTokens"] as JsonArray;
                 tokens?.Remove(tokens.FirstOrDefault(t => (string)t == (string)firebase["OldFirebaseToken"]));
-                return AddToken(user, (string)firebase["NewFirebaseToken"]);
+                AddToken(user, (string)firebase["NewFirebaseToken"]);
             });
         });
 
@@ -314,7 +315,7 @@ static class Api
             action["CreatedDate"] = DateTime.Now;
             action["CreatedByUserID"] = call.User == null ? null : call.UserID;
             action["AcademicYearID"] = call.YearID;
-            state.Lock(() => { state.List("Actions").Add(action); return 0; });
+            state.Lock(() => state.List("Actions").Add(action));
             return Results.Json((int)action["ActionID"]);
         });
         app.MapGet("/api/PageBuilder/GetDashboardSectionEditableSection", (HttpContext context) =>
@@ -412,12 +413,11 @@ static class Api
         }).ToArray());
     }
 
-    static bool AddToken(JsonObject user, string token)
+    static void AddToken(JsonObject user, string token)
     {
-        if (string.IsNullOrEmpty(token)) return false;
+        if (string.IsNullOrEmpty(token)) return;
         var tokens = user["FirebaseTokens"] as JsonArray ?? (JsonArray)(user["FirebaseTokens"] = new JsonArray());
         if (!tokens.Any(t => (string)t == token)) tokens.Add(token);
-        return true;
     }
 
     static bool Contains(JsonNode node, string text) => Text(node)?.Contains(text, StringComparison.OrdinalIgnoreCase) == true;
