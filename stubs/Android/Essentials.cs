@@ -31,19 +31,30 @@ namespace DeviceStandIn
             type.GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)!.Invoke(null, new[] { implementation });
     }
 
-    /// <summary>A JSON file of string values.</summary>
+    /// <summary>A JSON file of string values, replaced whole on each write as Android's shared preferences are.</summary>
     class Store
     {
+        static readonly System.Collections.Concurrent.ConcurrentDictionary<string, object> locks = new();
         readonly string path;
         public Store(string path) { this.path = path; }
-        public Dictionary<string, string> Read() =>
-            File.Exists(path) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path)) : new();
+        object Gate => locks.GetOrAdd(path, _ => new object());
+
+        public Dictionary<string, string> Read()
+        {
+            lock (Gate) return File.Exists(path) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path)) : new();
+        }
+
         public void Write(Dictionary<string, string> values)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, JsonSerializer.Serialize(values));
+            lock (Gate)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path + ".new", JsonSerializer.Serialize(values));
+                File.Move(path + ".new", path, true);
+            }
         }
-        public void Update(Action<Dictionary<string, string>> change) { lock (this) { var v = Read(); change(v); Write(v); } }
+
+        public void Update(Action<Dictionary<string, string>> change) { lock (Gate) { var v = Read(); change(v); Write(v); } }
     }
 
     class PreferencesImpl : IPreferences

@@ -82,7 +82,10 @@ namespace DeviceStandIn
             done.Task.GetAwaiter().GetResult();
         }
 
-        /// <summary>Waits until nothing is queued, no request is out and no async void work started on the UI thread is running.</summary>
+        /// <summary>
+        /// Waits until nothing is queued here or on the thread pool (work the app hands to Task.Run), no
+        /// request is out and no async void work started on the UI thread is running.
+        /// </summary>
         public void WaitIdle(int timeoutMs = 15000)
         {
             var deadline = Environment.TickCount64 + timeoutMs;
@@ -90,7 +93,7 @@ namespace DeviceStandIn
             while (Environment.TickCount64 < deadline && quiet < 5)
             {
                 Thread.Sleep(20);
-                quiet = Volatile.Read(ref pending) == 0 && Volatile.Read(ref requests) == 0 && Volatile.Read(ref operations) - Volatile.Read(ref waitingOnUser) <= 0 ? quiet + 1 : 0;
+                quiet = Volatile.Read(ref pending) == 0 && Volatile.Read(ref requests) == 0 && ThreadPool.PendingWorkItemCount == 0 && Volatile.Read(ref operations) - Volatile.Read(ref waitingOnUser) <= 0 ? quiet + 1 : 0;
             }
         }
 
