@@ -76,11 +76,11 @@ namespace CollegeLiveApp
             // one stored.
             if (UseTestEnvironment)
             {
-                SecureStorageHelper.SetWebAPIURL(Organisations.Where(a => a.OrganisationName == ActualOrganisation).FirstOrDefault().WebAPIURLTest);
+                Task.Run(() => SecureStorageHelper.SetWebAPIURL(Organisations.Where(a => a.OrganisationName == ActualOrganisation).FirstOrDefault().WebAPIURLTest)).Wait();
             }
             else
             {
-                SecureStorageHelper.SetWebAPIURL(Organisations.Where(a => a.OrganisationName == ActualOrganisation).FirstOrDefault().WebAPIURLLive);
+                Task.Run(() => SecureStorageHelper.SetWebAPIURL(Organisations.Where(a => a.OrganisationName == ActualOrganisation).FirstOrDefault().WebAPIURLLive)).Wait();
             }
             // Blocks until the customer session variables are set, so anything the constructor
             // runs next reads them after this call has finished.

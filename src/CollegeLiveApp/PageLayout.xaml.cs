@@ -165,12 +165,12 @@ public partial class PageLayout : ContentPage
             // The connection problem message is not cleared here, so that banner can still show on
             // the next page.
             SELDEVEX.SecureStorageHelper.SetPermanentProblem(string.Empty);
-            SELDEVEX.SecureStorageHelper.SetAuthenticatonToken(string.Empty);
+            await SELDEVEX.SecureStorageHelper.SetAuthenticatonToken(string.Empty);
             SELDEVEX.SecureStorageHelper.SetUserForenames(string.Empty);
             SELDEVEX.SecureStorageHelper.SetStudentRef(string.Empty);
             SELDEVEX.SecureStorageHelper.SetStudentFullName(string.Empty);
             SELDEVEX.SecureStorageHelper.SetOrganisationName(string.Empty);
-            SELDEVEX.SecureStorageHelper.SetWebAPIURL(string.Empty);
+            await SELDEVEX.SecureStorageHelper.SetWebAPIURL(string.Empty);
             SELDEVEX.SecureStorageHelper.SetThemeNotificationLiveName(string.Empty);
             // Clears the logo with null, not an empty string.
             SELDEVEX.SecureStorageHelper.SetThemeNotificationLiveLogo(null);

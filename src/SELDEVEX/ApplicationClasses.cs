@@ -37,7 +37,7 @@ public class Login
         WebAPILogin WebAPILogin = new WebAPILogin() { Username = Username, Password = Password, FirebaseToken = await SecureStorageHelper.GetFirebaseToken() };
 
         //Set the Authentication token to empty
-        SecureStorageHelper.SetAuthenticatonToken(string.Empty);
+        await SecureStorageHelper.SetAuthenticatonToken(string.Empty);
 
         // The base URL is chosen by organisation and environment before the login request, which
         // relies on it.
@@ -51,7 +51,7 @@ public class Login
             // Every session and theme value is overwritten from this response, and a null field is
             // stored as null for that key.
             SessionVariables SessionVariables = JsonConvert.DeserializeObject<SessionVariables>(await Response.Content.ReadAsStringAsync());
-            SecureStorageHelper.SetAuthenticatonToken(SessionVariables.AuthenticatonToken);
+            await SecureStorageHelper.SetAuthenticatonToken(SessionVariables.AuthenticatonToken);
             SecureStorageHelper.SetUserForenames(SessionVariables.UserForenames);
             SecureStorageHelper.SetThemeNotificationLiveName(SessionVariables.ThemeNotificationLiveName);
             SecureStorageHelper.SetThemeNotificationLiveLogo(SessionVariables.ThemeNotificationLiveLogo);
@@ -94,7 +94,7 @@ public class Login
             WebAPIURL = OrganisationList.Where(a => a.OrganisationName == OrganisationName).FirstOrDefault().WebAPIURLLive;
         }
 
-        SecureStorageHelper.SetWebAPIURL(WebAPIURL);
+        Task.Run(() => SecureStorageHelper.SetWebAPIURL(WebAPIURL)).Wait();
         SecureStorageHelper.SetUseTestEnvironment(UseTestEnvironment);
     }
 
@@ -110,6 +110,7 @@ public class Login
             SessionVariables SessionVariables = JsonConvert.DeserializeObject<SessionVariables>(await Response.Content.ReadAsStringAsync());
             SecureStorageHelper.SetThemeNotificationLiveName(SessionVariables.ThemeNotificationLiveName);
             SecureStorageHelper.SetThemeNotificationLiveLogo(SessionVariables.ThemeNotificationLiveLogo);
+            SecureStorageHelper.SetThemePrimaryColourNL(SessionVariables.ThemePrimaryColourNL);
             SecureStorageHelper.SetThemeMenuBackground(SessionVariables.ThemeMenuBackground);
             SecureStorageHelper.SetThemeMainMenuTextColour(SessionVariables.ThemeMainMenuTextColour);
             SecureStorageHelper.SetThemeSecondaryColourNL(SessionVariables.ThemeSecondaryColourNL);

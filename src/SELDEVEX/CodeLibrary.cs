@@ -46,10 +46,11 @@ namespace SELDEVEX
         public static string? RemoveHTML(string? HTML)
         {
             if (HTML is null) { return null; }
-            HTML = HttpUtility.HtmlDecode(HTML);
             //Attempt to preserve some white ine structures
             HTML = Regex.Replace(HTML, "<p[^>]*>", "\r\n");
             HTML = Regex.Replace(HTML, "<.*?>", string.Empty);
+            // Entities are decoded only once the tags are gone, so an escaped "<" stays as text.
+            HTML = HttpUtility.HtmlDecode(HTML);
 
             // Triple line breaks are removed outright, not reduced to one.
             return HTML.Replace("\r\n\r\n\r\n", string.Empty);

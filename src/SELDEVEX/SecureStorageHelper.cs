@@ -11,7 +11,7 @@ namespace SELDEVEX;
 public class SecureStorageHelper
 {
     // Method to store the AuthenticatonToken
-    public static async void SetAuthenticatonToken(string AuthenticatonToken)
+    public static async Task SetAuthenticatonToken(string AuthenticatonToken)
     {
         try
         {
@@ -41,7 +41,7 @@ public class SecureStorageHelper
     /// Holds the last message shown for a failed request; an empty string is what marks the most
     /// recent request as successful.
     /// </summary>
-    public static async void SetConnectionProblem(string ConnectionProblem)
+    public static async Task SetConnectionProblem(string ConnectionProblem)
     {
         try
         {
@@ -92,10 +92,10 @@ public class SecureStorageHelper
     }
 
     /// <summary>
-    /// Base address that every request path is appended to, so it must be set before the first
-    /// request is sent.
+    /// Base address that every request path is appended to, so it must be set, and the write
+    /// awaited, before the first request is sent.
     /// </summary>
-    public static async void SetWebAPIURL(string WebAPIURL)
+    public static async Task SetWebAPIURL(string WebAPIURL)
     {
         try
         {

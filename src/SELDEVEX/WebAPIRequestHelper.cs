@@ -56,9 +56,9 @@ public class WebAPIRequestHelper
         HttpRequestMessage.Content = httpContent;
 
         HttpResponseMessage HttpResponseMessage = await httpClient.SendAsync(HttpRequestMessage);
-        // Fire-and-forget: the stored problem message may not be updated yet when the response
+        // Awaited, so the reason phrase and the stored problem are updated before the response
         // reaches the caller.
-        StoreConnectionProblem(HttpResponseMessage);
+        await StoreConnectionProblem(HttpResponseMessage);
         return HttpResponseMessage;
     }
 
@@ -99,7 +99,7 @@ public class WebAPIRequestHelper
         HttpRequestMessage.Headers.Add("StudentRef", await SecureStorageHelper.GetStudentRef());
 
         HttpResponseMessage HttpResponseMessage = await httpClient.SendAsync(HttpRequestMessage);
-        StoreConnectionProblem(HttpResponseMessage);
+        await StoreConnectionProblem(HttpResponseMessage);
         return HttpResponseMessage;
     }
 
@@ -124,11 +124,11 @@ public class WebAPIRequestHelper
     /// Success clears the stored message; a failure replaces the reason phrase for 404 and 401
     /// before storing it, so callers reading ReasonPhrase later see the replaced text.
     /// </summary>
-    private static async void StoreConnectionProblem(HttpResponseMessage HttpResponseMessage)
+    private static async Task StoreConnectionProblem(HttpResponseMessage HttpResponseMessage)
     {
         if (HttpResponseMessage.IsSuccessStatusCode)
         {
-            SecureStorageHelper.SetConnectionProblem(string.Empty);
+            await SecureStorageHelper.SetConnectionProblem(string.Empty);
         }
         else
         {
@@ -143,7 +143,7 @@ public class WebAPIRequestHelper
                 HttpResponseMessage.ReasonPhrase = "Your Username and Password are no longer valid. Please try logging out of the App and logging back in again.";
             }
 
-            SecureStorageHelper.SetConnectionProblem("There was a connection error with the server: " + HttpResponseMessage.ReasonPhrase);
+            await SecureStorageHelper.SetConnectionProblem("There was a connection error with the server: " + HttpResponseMessage.ReasonPhrase);
         }
     }
 }
