@@ -38,9 +38,9 @@ public partial class AcademicYearPage : PageLayout
     {
         AcademicYearView selectedAcademicYear = (AcademicYearView)PickerAcademicYear.SelectedItem;
 
-        // Picking the current year stores an empty code and ID 0 rather than that year, so the
-        // choice is cleared as described. This cast throws if nothing is selected.
-        if (selectedAcademicYear.AcademicYearCode == CodeLibrary.GetCurrentAcademicYearCode())
+        // Picking the current year, or no year at all, stores an empty code and ID 0 rather than
+        // that year, so the choice is cleared as described.
+        if (selectedAcademicYear == null || selectedAcademicYear.AcademicYearCode == CodeLibrary.GetCurrentAcademicYearCode())
         {
             SecureStorageHelper.SetAcademicYearCode(string.Empty);
             SecureStorageHelper.SetAcademicYearID(0);

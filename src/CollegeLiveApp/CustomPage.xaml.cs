@@ -87,7 +87,7 @@ public partial class CustomPage : PageLayout
     /// Builds one section into the child slot at DashboardSectionOrder. Within a slot, content is
     /// always inserted at that index, so the loading indicator moves down one place and is removed
     /// at the end. Type 4 is a grid, 5 is HTML text, 10 is text with HTML removed, 11 is an action
-    /// form and 12 is an editable record section.
+    /// form and 12 is an editable record section; any other type holds its slot empty.
     /// </summary>
     public async Task LoadDashboardSection(DashboardSectionView DashboardSection)
     {
@@ -202,7 +202,8 @@ public partial class CustomPage : PageLayout
         {
 
             // Without an ActionTypeID nothing is requested. Response then stays a default message,
-            // which counts as a success, so no error label is shown.
+            // which counts as a success, so no error label is shown and an empty stack holds the
+            // slot.
             if (DashboardSection.ActionTypeID != null)
             {
                 // Action templates are keyed by action type only, so the section ID parameter is
@@ -227,6 +228,10 @@ public partial class CustomPage : PageLayout
                     }
 
                 }
+            }
+            else
+            {
+                PageAdder(DashboardSection);
             }
 
 
@@ -255,6 +260,10 @@ public partial class CustomPage : PageLayout
 
             }
 
+        }
+        else
+        {
+            PageAdder(DashboardSection);
         }
 
         // Covers every section type. A failed request leaves an error label in the slot instead of
@@ -626,7 +635,7 @@ public partial class CustomPage : PageLayout
                 // otherwise formatted values would never match.
                 if (String.IsNullOrEmpty(GridColumn.Format))
                 {
-                    PageBuilderGrid.DashboardSectionGridView = PageBuilderGrid.DashboardSectionGridView.Where(a => a.GetType().GetProperty(GridFilter.ColumnID).GetValue(a).ToString() == GridFilter.Filter).ToList();
+                    PageBuilderGrid.DashboardSectionGridView = PageBuilderGrid.DashboardSectionGridView.Where(a => a.GetType().GetProperty(GridFilter.ColumnID).GetValue(a)?.ToString() == GridFilter.Filter).ToList();
                 }
                 else
                 {
@@ -1346,7 +1355,7 @@ public partial class CustomPage : PageLayout
                                         ControlCheckBox.IsChecked = bool.Parse(item.TemplateDefaultText());
                                         // The model stores check state as the strings "true" and
                                         // "false", not as booleans.
-                                        Action.GetType().GetProperty(item.SQLColumnName()).SetValue(Action, "true");
+                                        Action.GetType().GetProperty(item.SQLColumnName()).SetValue(Action, ControlCheckBox.IsChecked.ToString().ToLower());
 
 
                                     }
@@ -1401,8 +1410,8 @@ public partial class CustomPage : PageLayout
                 SaveFrame.Content = ButtonSave;
                 StackLayout.Children.Add(SaveFrame);
 
-                // The label starts with zero height and only carries warning text after a save
-                // attempt.
+                // The label starts with zero height and is given room when it carries warning text
+                // after a save attempt.
                 Label lblWarningMessage = new Label();
                 lblWarningMessage.TextColor = Colors.Red;
                 lblWarningMessage.HeightRequest = 0;
@@ -1447,6 +1456,7 @@ public partial class CustomPage : PageLayout
             {
                 SaveButton.Text = "Submitted Unsuccessfully";
                 LabelWarningMessage.Text = TemplateRequiredCheck.Message + Environment.NewLine + "Please fill in the required fields and click again to submit.";
+                LabelWarningMessage.HeightRequest = 60;
                 SaveButton.BackgroundColor = Colors.Red;
                 SaveButton.IsEnabled = true;
                 return;
@@ -1458,6 +1468,7 @@ public partial class CustomPage : PageLayout
                 var LabelText = LabelWarningMessage.Text;
                 var DynamicId = "If you still wish to save then press the button again.";
                 LabelWarningMessage.Text = TemplateRequiredCheck.Message + Environment.NewLine + DynamicId;
+                LabelWarningMessage.HeightRequest = 60;
                 SaveButton.BackgroundColor = Colors.Orange;
 
                 // The previous label text tells whether the warning was already shown. Only a
@@ -1473,6 +1484,8 @@ public partial class CustomPage : PageLayout
         }
         else
         {
+            SaveButton.Text = "Submitted Unsuccessfully";
+            SaveButton.IsEnabled = true;
             return;
         }
 
@@ -1508,6 +1521,7 @@ public partial class CustomPage : PageLayout
         else
         {
             SaveButton.Text = "Submitted Unsuccessfully";
+            SaveButton.IsEnabled = true;
         }
 
     }
@@ -1910,7 +1924,7 @@ public partial class CustomPage : PageLayout
                                 if (CodeLibrary.IsBoolean(CacheTemplateView.TemplateDefaultText()))
                                 {
                                     ControlCheckBox.IsChecked = bool.Parse(CacheTemplateView.TemplateDefaultText());
-                                    EditableSectionRecord.GetType().GetProperty(CacheTemplateView.SQLColumnName()).SetValue(EditableSectionRecord, "true");
+                                    EditableSectionRecord.GetType().GetProperty(CacheTemplateView.SQLColumnName()).SetValue(EditableSectionRecord, ControlCheckBox.IsChecked.ToString().ToLower());
 
 
                                 }
@@ -2062,7 +2076,11 @@ public partial class CustomPage : PageLayout
 
             foreach (var item in Values)
             {
-                ColectionView.SelectedItems.Add(TemplateListValues.Where(a => a.TemplateListValue == item).FirstOrDefault());
+                var ListValue = TemplateListValues.Where(a => a.TemplateListID == CacheTemplateView.TemplateListID() && a.TemplateListValue == item).FirstOrDefault();
+                if (ListValue != null)
+                {
+                    ColectionView.SelectedItems.Add(ListValue);
+                }
             }
         }
 
@@ -2181,6 +2199,7 @@ public partial class CustomPage : PageLayout
             StackLayout.Children.RemoveAt(FrameIndex);
         }
         StackLayout.Children.Insert(FrameIndex, RecordFrame);
+        EditableSectionViewModel.EditableSections.Add(NewRecord);
     }
     public string ID
     {
@@ -2194,7 +2213,7 @@ public partial class CustomPage : PageLayout
 
     /// <summary>
     /// Records that have a server ID are deleted on the server. Unsaved records, with ID 0, are
-    /// only removed from the screen. The card is removed whatever the server response.
+    /// only removed from the screen. A card whose delete the server refuses stays.
     /// </summary>
     private async void EditableSectionDelete_Clicked(object sender, EventArgs e, EditableSectionViewModel EditableSectionViewModel)
     {
@@ -2212,6 +2231,10 @@ public partial class CustomPage : PageLayout
                 HttpResponseMessage Response = new HttpResponseMessage();
 
                 Response = await SELDEVEX.WebAPIRequestHelper.PostRequestAsync("PageBuilder", "DeleteEditableSection", EditableSectionViewModel, true);
+                if (!Response.IsSuccessStatusCode)
+                {
+                    return;
+                }
             }
 
             // Button → SaveFrame → card StackLayout → card frame → section StackLayout.

@@ -154,9 +154,10 @@ namespace CollegeLiveApp
                     {
                         lblError.Text = "Unable to Login with the User Name and Password provided. Please contact " + OrganisationName + " who can help further.";
                     }
-                    else if (Reponse.StatusCode == System.Net.HttpStatusCode.InternalServerError)
+                    else
                     {
-                        // For a 500 response, the server's reason phrase is shown as it is.
+                        // For a 500 or any other response, the server's reason phrase is shown as it
+                        // is.
                         lblError.Text = Reponse.ReasonPhrase;
                     }
                 }
@@ -179,7 +180,7 @@ namespace CollegeLiveApp
 
         private async void btnForgotPasswordEmail_Clicked(object sender, EventArgs e)
         {
-            // The button stays disabled after the request, so it can only be used once.
+            // The button stays disabled after a successful request, so it can only be used once.
             btnForgotPasswordEmail.IsEnabled = false;
             vUserView vUser = new vUserView();
             vUser.EmailAddress = txtForgotPassword.Text;
@@ -188,6 +189,13 @@ namespace CollegeLiveApp
             {
                 await Response.Content.ReadAsStringAsync();
                 btnForgotPasswordEmail.Text = "Password sent. Please check your emails...";
+            }
+            else
+            {
+                // A failed request shows its reason and lets the user try again.
+                btnForgotPasswordEmail.IsEnabled = true;
+                lblError.IsVisible = true;
+                lblError.Text = Response.ReasonPhrase;
             }
         }
     }

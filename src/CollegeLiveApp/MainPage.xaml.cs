@@ -370,9 +370,10 @@ namespace CollegeLiveApp
         private async void Photo_Loaded(object sender, EventArgs e)
         {
             var notificationView = (vNotificationView)((Image)sender).BindingContext;
-            // Staff-created notifications show the sender's photo bytes. Otherwise the stored
-            // theme logo is shown, fitted and not cropped, on the menu background colour.
-            if (notificationView.CreatedByUserID != null)
+            // Staff-created notifications show the sender's photo bytes when there are any.
+            // Otherwise the stored theme logo is shown, fitted and not cropped, on the menu
+            // background colour.
+            if (notificationView.CreatedByUserID != null && notificationView.CreatedByStaffPhoto != null)
             {
                 ((Image)sender).Source = ImageSource.FromStream(() => new System.IO.MemoryStream(notificationView.CreatedByStaffPhoto));
             }

@@ -59,24 +59,32 @@ namespace CollegeLiveApp
             // must go through the main thread.
             Task.Run(async () =>
             {
-                NotificationStaffPhotos = await GetNotificationStaffPhoto();
-                NotificationReplyOptionValues = await GetNotificationReplyOptionValues();
-                Notifications = await GetNotifications();
-                if (Notifications != null)
+                try
                 {
-                    // The unopened count is taken before the search filter, so the stored badge
-                    // count reflects all fetched notices, not just the matching ones.
-                    int UnOpened = Notifications.Where(a => a.HasOpened == false).Count();
-                    await SetNotificationDisplayValues();
-                    if (!string.IsNullOrEmpty(SearchText.Text))
-					{
-                        string Text = SearchText.Text;
-                        // A notice matches if the search text appears, ignoring case under the
-                        // current culture, in its text, title or creator name.
-                        Notifications = Notifications.Where(a => CultureInfo.CurrentCulture.CompareInfo.IndexOf(a.NotificationText, Text, CompareOptions.IgnoreCase) >= 0 || CultureInfo.CurrentCulture.CompareInfo.IndexOf(a.NotificationTitle, Text, CompareOptions.IgnoreCase) >= 0 || CultureInfo.CurrentCulture.CompareInfo.IndexOf(a.CreatedByUserFullName, Text, CompareOptions.IgnoreCase) >= 0).ToList();
-					}
-                    SELDEVEX.SecureStorageHelper.SetNotificationUnopened(UnOpened);
-				}
+                    NotificationStaffPhotos = await GetNotificationStaffPhoto();
+                    NotificationReplyOptionValues = await GetNotificationReplyOptionValues();
+                    Notifications = await GetNotifications();
+                    if (Notifications != null)
+                    {
+                        // The unopened count is taken before the search filter, so the stored badge
+                        // count reflects all fetched notices, not just the matching ones.
+                        int UnOpened = Notifications.Where(a => a.HasOpened == false).Count();
+                        await SetNotificationDisplayValues();
+                        if (!string.IsNullOrEmpty(SearchText.Text))
+    					{
+                            string Text = SearchText.Text;
+                            // A notice matches if the search text appears, ignoring case under the
+                            // current culture, in its text, title or creator name.
+                            Notifications = Notifications.Where(a => CultureInfo.CurrentCulture.CompareInfo.IndexOf(a.NotificationText, Text, CompareOptions.IgnoreCase) >= 0 || CultureInfo.CurrentCulture.CompareInfo.IndexOf(a.NotificationTitle, Text, CompareOptions.IgnoreCase) >= 0 || CultureInfo.CurrentCulture.CompareInfo.IndexOf(a.CreatedByUserFullName, Text, CompareOptions.IgnoreCase) >= 0).ToList();
+    					}
+                        SELDEVEX.SecureStorageHelper.SetNotificationUnopened(UnOpened);
+    				}
+                }
+                catch (Exception)
+                {
+                    // A fetch or filter that throws shows as no data, as a failed fetch does.
+                    Notifications = null;
+                }
 
 				MainThread.BeginInvokeOnMainThread(() =>
                 {

@@ -247,9 +247,8 @@ namespace CollegeLiveApp
         private async void BorderMenu_Clicked(object sender, EventArgs e)
         {
             Border SelectedBorder = (Border)sender;
-            // .Value throws if DashboardID is null, and that happens before any check on
-            // PageMenuID.
-            int DashboardID = ((PageMenuView)SelectedBorder.BindingContext).DashboardID.Value;
+            // A tile with no DashboardID, such as a link tile, gives 0.
+            int DashboardID = ((PageMenuView)SelectedBorder.BindingContext).DashboardID ?? 0;
             string MenuURL = ((PageMenuView)SelectedBorder.BindingContext).PageMenuURL;
             int PageMenuID = ((PageMenuView)SelectedBorder.BindingContext).PageMenuID;
 
@@ -262,8 +261,9 @@ namespace CollegeLiveApp
                 }
                 else
                 {
-                    // Lower-cases the whole URL, including any path and query, before launching.
-                    MenuURL = MenuURL.ToLower();
+                    // Lower-cases the scheme and host, leaving the path and query as they are, before
+                    // launching.
+                    MenuURL = new Uri(MenuURL).AbsoluteUri;
                     await Launcher.OpenAsync(MenuURL);
                 }
             }

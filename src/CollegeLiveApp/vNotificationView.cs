@@ -42,9 +42,9 @@ namespace CollegeLiveApp
         [Newtonsoft.Json.JsonIgnore]
         public ImageSource CreatedByStaffPhotoImageSource
         {
-            // Blocks on the async lookup through .Result; on a thread the awaited call needs, this
-            // can stall, so prefer awaiting the method.
-            get => GetCreatedByStaffImageSource().Result;
+            // The async lookup runs on the thread pool and is waited on there, so the wait never
+            // holds the thread that its awaits resume on.
+            get => Task.Run(GetCreatedByStaffImageSource).Result;
         }
 
         /// <summary>
@@ -53,9 +53,8 @@ namespace CollegeLiveApp
         /// </summary>
         public async Task<ImageSource> GetCreatedByStaffImageSource()
         {
-            // The test is on the user id, not on the photo, so a null photo here still reaches the
-            // MemoryStream constructor.
-            if (CreatedByUserID.HasValue)
+            // A creating user with no stored photo gets the theme logo too.
+            if (CreatedByUserID.HasValue && CreatedByStaffPhoto != null)
             {
                 // The lambda runs each time the image loads, giving a fresh stream each time
                 // rather than one stream that gets used up.

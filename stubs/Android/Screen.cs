@@ -52,7 +52,8 @@ namespace DeviceStandIn
 
         static void Walk(Element element, int depth, List<string> lines)
         {
-            if (element is VisualElement { IsVisible: false }) return;
+            // Hidden, or given no height: nothing of it shows on the phone.
+            if (element is VisualElement { IsVisible: false } or VisualElement { HeightRequest: 0 }) return;
             Learn(element);
             if (element is WebView web && web.Handler?.PlatformView is Android.Webkit.WebView platform)
             {

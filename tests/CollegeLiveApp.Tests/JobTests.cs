@@ -106,6 +106,10 @@ public class JobTests
         Assert.Contains("Password sent. Please check your emails...", session.Do("tap btnForgotPasswordEmail"));
     }
 
+    /// <summary>The id of the notification posted with that text.</summary>
+    static string Posted(string screen, string text) =>
+        System.Text.RegularExpressions.Regex.Match(screen, @"NOTIFICATION (\d+) " + System.Text.RegularExpressions.Regex.Escape(text)).Groups[1].Value is var id && id != "" ? id : throw new Xunit.Sdk.XunitException("not posted: " + text);
+
     static System.Text.Json.Nodes.JsonObject Notification(Session session, int id) =>
         session.Server.Items("Notifications").First(n => (int)n["NotificationID"] == id);
 
@@ -113,7 +117,10 @@ public class JobTests
     public void NotificationsListBadgeSearchAndRefresh()
     {
         using var session = new Session();
+        // A sender with no staff photo gets the theme logo.
+        Notification(session, 1)["CreatedByUserID"] = 51;
         string screen = session.SignIn();
+        Assert.NotNull(((StreamImageSource)((Image)session.Named("Photo")).Source).Stream(CancellationToken.None).GetAwaiter().GetResult());
         Assert.Contains("\"Trip letter\"", screen);
         Assert.Contains("\"Parents evening\"", screen);
         Assert.DoesNotContain("Summer results", screen);
@@ -133,6 +140,12 @@ public class JobTests
         Assert.Contains("#SearchText = \"trip\"", screen);
         Assert.Contains("\"Trip letter\"", screen);
         Assert.DoesNotContain("no Notifications", screen);
+
+        // The server goes away: the list stops loading and shows no data.
+        session.Dispose();
+        screen = session.Do("refresh NotificationList");
+        Assert.Contains("There are no Notifications to display", screen);
+        Assert.DoesNotContain("(busy)", screen);
     }
 
     [Fact]
@@ -190,13 +203,16 @@ public class JobTests
         Assert.Contains("\"Term dates (term-dates.txt)\"", screen);
         Assert.Contains("\"https://www.example.org/calendar\"", screen);
 
+        // Each attachment has a row of its own.
+        Assert.Equal(new[] { 0, 1 }, DeviceStandIn.Phone.Elements.OfType<Label>().Where(l => l.Text is "Term dates (term-dates.txt)" or "https://www.example.org/calendar").Select(Grid.GetRow));
+
         var lines = screen.Split('\n');
         string Number(string text) => lines[Array.FindIndex(lines, l => l.Contains(text)) - 1].Trim().Split(']')[0].TrimStart('[');
         string urlButton = Number("\"https://www.example.org/calendar\"");
         screen = session.Do("tap " + Number("\"Term dates (term-dates.txt)\""));
-        Assert.Contains("NOTIFICATION 0 [LowPriority] New File Download: Click to view term-dates.txt", screen);
+        string id = Posted(screen, "[LowPriority] New File Download: Click to view term-dates.txt");
         Assert.Equal("Spring term: 5 January to 27 March.", File.ReadAllText(Path.Combine(session.Folder, "files", "term-dates.txt")));
-        Assert.Contains("VIEW content://com.college.collegeliveapp.fileprovider/files/term-dates.txt (text/plain)", session.Do("notification 0"));
+        Assert.Contains("VIEW content://com.college.collegeliveapp.fileprovider/files/term-dates.txt (text/plain)", session.Do("notification " + id));
 
         Assert.Contains("OPEN https://www.example.org/calendar", session.Do("tap " + urlButton));
     }
@@ -210,7 +226,7 @@ public class JobTests
         Assert.Contains("\"Student Info\"", screen);
         Assert.DoesNotContain("Timetable", screen);
         session.Do("tap Student Info");
-        Assert.Contains("OPEN https://www.example.org/college", session.Do("tap College Website"));
+        Assert.Contains("OPEN https://www.example.org/College", session.Do("tap College Website"));
 
         session.Do("tap btnLogin");
         session.SignIn();
@@ -233,6 +249,11 @@ public class JobTests
     public void DashboardPagesShowSubMenusLabelsAndGrids()
     {
         using var session = new Session();
+        // An action section with no action type, and a lesson with no subject.
+        session.Server.List("DashboardSections").Insert(0, System.Text.Json.Nodes.JsonNode.Parse(
+            "{\"DashboardSectionEnabled\": true, \"ShowOnPageLoad\": true, \"DashboardSectionID\": 30, \"DashboardID\": 3, \"DashboardSectionTypeID\": 11, \"DashboardSectionName\": \"Coming soon\"}"));
+        session.Server.Items("DashboardSections").First(s => (int)s["DashboardSectionID"] == 31)["GridRows"].AsArray().Add(System.Text.Json.Nodes.JsonNode.Parse(
+            "{\"StudentRef\": \"S1001\", \"String1\": null, \"String2\": \"Friday\", \"String3\": \"Tutor time\", \"String4\": \"#FFF2CC\"}"));
         session.SignIn();
         session.Do("tap btnMainMenu");
         string screen = session.Do("tap Timetable");
@@ -254,6 +275,7 @@ public class JobTests
         Assert.Contains("\"English\"", screen);
         Assert.Contains("Button \"Show Attendance summary\"", screen);
         Assert.DoesNotContain("96%", screen);
+        Assert.True(screen.IndexOf("Label \"Attendance Detail\"") > screen.IndexOf("Show Attendance summary"), "sub-menu tiles follow the sections");
 
         Assert.Contains("\"96%\"", session.Do("tap Show Attendance summary"));
 
@@ -278,10 +300,14 @@ public class JobTests
     public void ActionFormChecksRequiredFieldsSavesAndStopsAtTheLimit()
     {
         using var session = new Session();
+        session.Server.Items("ActionTypes").Single()["Items"].AsArray().Single(i => (string)i["Label"] == "Parent aware")["Default"] = "false";
         session.SignIn();
         session.Do("tap btnMainMenu");
         session.Do("tap Forms");
-        Assert.Contains("Required: Reason\\nPlease fill in the required fields", session.Do("tap Submit"));
+        session.Do("offline");
+        Assert.Matches("(?m)Button \"Submitted Unsuccessfully\"$", session.Do("tap Submit"));
+        session.Do("online");
+        Assert.Contains("Required: Reason\\nPlease fill in the required fields", session.Do("tap Submitted Unsuccessfully"));
         session.Do($"pick {session.Number("Illness | Appointment")} Appointment");
         session.Do($"select {session.Number("Multiple select")} Maths");
         Assert.Contains("Recommended: Details\\nIf you still wish to save then press the button again.", session.Do("tap Submitted Unsuccessfully"));
@@ -291,7 +317,7 @@ public class JobTests
         Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd"), (string)saved["ActionTabA3"]);
         Assert.Equal("09:30", (string)saved["ActionTabA4"]);
         Assert.Equal("Maths", (string)saved["ActionTabA5"]);
-        Assert.Equal("true", (string)saved["ActionTabB1"]);
+        Assert.Equal("false", (string)saved["ActionTabB1"]);
 
         string screen = session.Do("refresh RefreshView");
         Assert.Contains("\"Existing Absence Request - 1\"", screen);
@@ -322,6 +348,11 @@ public class JobTests
     public void EditableSectionSavesAddsAndDeletesRecords()
     {
         using var session = new Session();
+        // A new record's box starts unticked, and a list of subjects holds one that has gone.
+        var achievements = session.Server.Items("EditableTemplates").First(t => (int)t["TemplateID"] == 2)["Inputs"].AsArray();
+        achievements.Single(i => (string)i["Label"] == "Verified")["Default"] = "false";
+        achievements.Add(System.Text.Json.Nodes.JsonNode.Parse("{\"Number\": 4, \"Label\": \"Subjects\", \"ControlType\": \"DropDownListMultiSelect\", \"ListID\": 2}"));
+        session.Server.Items("EditableRecords").First(r => (int)r["ID"] == 2)["Input4"] = "Maths|Drama";
         session.SignIn();
         session.Do("tap btnMainMenu");
         session.Do("tap Forms");
@@ -346,10 +377,12 @@ public class JobTests
         Assert.DoesNotContain("Recommended: Phone", screen);
         Assert.Equal("07700 900000", (string)contact["Input3"]);
 
+        Assert.Contains("(Multiple select, selected: Maths, English)", session.Do($"select {session.Number("selected: Maths")} English"));
+
         session.Do("tap Add New Record");
         session.Do($"type {Field("Achievement")} Chess club");
         session.Do($"tap {session.Number("\"Save\"")}");
-        Assert.Contains(session.Server.Items("EditableRecords"), r => (string)r["Input1"] == "Chess club" && (int)r["StudentID"] == 1001);
+        Assert.Contains(session.Server.Items("EditableRecords"), r => (string)r["Input1"] == "Chess club" && (int)r["StudentID"] == 1001 && (string)r["Input3"] == "false");
 
         screen = session.Do($"tap {session.Number("\"Delete\"", 1)}");
         Assert.Contains("ALERT Delete Record: Are you sure you wish to delete this record?", screen);
@@ -358,6 +391,12 @@ public class JobTests
         session.Do($"tap {session.Number("\"Delete\"", 1)}");
         Assert.DoesNotContain("\"Maths award\"", session.Do("yes"));
         Assert.DoesNotContain(session.Server.Items("EditableRecords"), r => (int)r["ID"] == 2);
+
+        // With no records left, each Add gives a new card.
+        foreach (var record in session.Server.Items("EditableRecords").Where(r => (int)r["TemplateID"] == 2).ToList()) session.Server.List("EditableRecords").Remove(record);
+        Assert.Contains("The Section Contains no Data", session.Do("refresh RefreshView"));
+        session.Do("tap Add New Record");
+        Assert.Equal(2, session.Do("tap Add New Record").Split('\n').Count(l => l.Contains("Label \"Achievement\"")));
     }
 
     [Fact]
@@ -384,6 +423,12 @@ public class JobTests
         Assert.Contains($"You are viewing student 'Max Jones'. Please click the '{previous}' button below", screen);
         Assert.Contains("\"History\"", screen);
         Assert.DoesNotContain("\"Art\"", screen);
+
+        // With no years to choose from, the update still saves, as the current year.
+        session.Do("offline");
+        session.Do("tap btnAcademicYear");
+        Assert.Contains("== MainPage ==", session.Do("tap btnUpdateAcademicYear"));
+        Assert.Equal("", session.Stored("AcademicYearCode"));
     }
 
     [Fact]
@@ -461,8 +506,14 @@ public class JobTests
         Assert.DoesNotContain(tokens, t => (string)t == old);
         Assert.Equal(fresh, session.Stored("FirebaseToken"));
 
-        Assert.Contains("NOTIFICATION 0 [HighPriority] Trip: Coach leaves at 9", session.Do("push Trip|Coach leaves at 9"));
-        Assert.Contains("OPEN app MainActivity: title=Trip, message=Coach leaves at 9", session.Do("notification 0"));
+        string trip = Posted(session.Do("push Trip|Coach leaves at 9"), "[HighPriority] Trip: Coach leaves at 9");
+        string lunch = Posted(session.Do("push Lunch|Bring a packed lunch"), "[HighPriority] Lunch: Bring a packed lunch");
+        Assert.NotEqual(trip, lunch);
+        Assert.Contains("OPEN app MainActivity: title=Trip, message=Coach leaves at 9", session.Do("notification " + trip));
+        Assert.Contains("OPEN app MainActivity: title=Lunch, message=Bring a packed lunch", session.Do("notification " + lunch));
+        // A data-only message has no notification part: nothing is shown.
+        new CollegeLiveApp.Droid.AndroidFirebaseMessaging().OnMessageReceived(new Firebase.Messaging.RemoteMessage(null, null));
+        Assert.DoesNotContain("NOTIFICATION", session.Do("show"));
 
         session.Do("offline");
         session.Do("token");

@@ -9,19 +9,19 @@ using Microsoft.Maui.Graphics;
 namespace CollegeLiveApp.Droid
 {
     /// <summary>
-    /// Each instance keeps its own counters, and every caller creates a fresh instance, so ids
-    /// restart per instance.
+    /// Every caller creates a fresh instance, so the counters are shared by all instances and
+    /// each notification gets its own id and request code.
     /// </summary>
     public class AndroidNotificationManager
     {
-        public int pendingIntentId;
+        public static int pendingIntentId;
         public const string TitleKey = "title";
         public const string MessageKey = "message";
 
         bool channelInitialized = false;
         Android.App.NotificationManager managerHighPriority = null!;
         Android.App.NotificationManager managerLowPriority = null!;
-        int messageId = -1;
+        static int messageId = -1;
         public Notification Notification = null!;
         string TXT_REPLY = null!;
 
@@ -46,8 +46,8 @@ namespace CollegeLiveApp.Droid
                 CreateNotificationChannel();
             }
 
-            // messageId starts at -1 and is incremented before and after notifying, so a new
-            // instance posts id 0 and returns 1.
+            // messageId starts at -1 and is incremented before and after notifying, so the first
+            // notification posts id 0 and returns 1, and the next posts id 2.
             messageId++;
             Intent Intent = new(Android.App.Application.Context, typeof(MainActivity));
             if (FilePath is not null)

@@ -16,15 +16,16 @@ namespace CollegeLiveApp.Droid
         public override void OnMessageReceived(Firebase.Messaging.RemoteMessage remoteMessage)
         {
             // Every received message is written to Fatal.log, replacing any crash report there; a
-            // data-only message has no notification part and GetNotification returns null.
-            MainActivity.LogUnhandledException(new Exception("Title: " + remoteMessage.GetNotification().Title + ", Body: " + remoteMessage.GetNotification().Body));
+            // data-only message has no notification part, GetNotification returns null and
+            // nothing is shown.
+            MainActivity.LogUnhandledException(new Exception("Title: " + remoteMessage.GetNotification()?.Title + ", Body: " + remoteMessage.GetNotification()?.Body));
 
             // Blocks the service thread until the login check completes, so notifications are
             // shown only to logged-in users.
             var task = System.Threading.Tasks.Task.Run(async () => { return await SELDEVEX.CodeLibrary.IsLoggedIn(); });
             task.Wait();
             bool LoggedIn = task.Result;
-            if (LoggedIn == true)
+            if (LoggedIn == true && remoteMessage.GetNotification() != null)
             {
                 string Title = remoteMessage.GetNotification().Title!;
                 string Body = remoteMessage.GetNotification().Body!;

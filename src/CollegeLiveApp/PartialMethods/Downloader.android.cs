@@ -55,16 +55,21 @@ namespace CollegeLiveApp.PartialMethods
                 notificationManager = new CollegeLiveApp.Droid.AndroidNotificationManager();
                 // Tapping the notification opens the saved file through a view intent.
                 notificationManager.CreateNotification("New File Download", @"Click to view " + FileName, null, DestinationFile, false);
+                if (OnFileDownloaded is not null)
+                {
+                    OnFileDownloaded!(this, new DownloadEventArgs(true));
+                }
             }
             catch (Exception Ex)
             {
-                // On failure the error is logged and subscribers are told, but the method still
-                // returns true; false is returned only when permissions are refused.
+                // On failure the error is logged, subscribers are told and the method returns false,
+                // as it does when permissions are refused.
                 MainActivity.LogUnhandledException(Ex);
                 if (OnFileDownloaded is not null)
                 {
                     OnFileDownloaded!(this, new DownloadEventArgs(false));
                 }
+                return false;
             }
             return true;
         }
