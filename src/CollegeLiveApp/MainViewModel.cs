@@ -71,14 +71,14 @@ namespace CollegeLiveApp
                         int UnOpened = Notifications.Where(a => a.HasOpened == false).Count();
                         await SetNotificationDisplayValues();
                         if (!string.IsNullOrEmpty(SearchText.Text))
-    					{
+                        {
                             string Text = SearchText.Text;
                             // A notice matches if the search text appears, ignoring case under the
                             // current culture, in its text, title or creator name.
                             Notifications = Notifications.Where(a => CultureInfo.CurrentCulture.CompareInfo.IndexOf(a.NotificationText, Text, CompareOptions.IgnoreCase) >= 0 || CultureInfo.CurrentCulture.CompareInfo.IndexOf(a.NotificationTitle, Text, CompareOptions.IgnoreCase) >= 0 || CultureInfo.CurrentCulture.CompareInfo.IndexOf(a.CreatedByUserFullName, Text, CompareOptions.IgnoreCase) >= 0).ToList();
-    					}
+                        }
                         SELDEVEX.SecureStorageHelper.SetNotificationUnopened(UnOpened);
-    				}
+                    }
                 }
                 catch (Exception)
                 {

@@ -114,13 +114,13 @@ public class JobTests
         session.Server.Items("Notifications").First(n => (int)n["NotificationID"] == id);
 
     [Fact]
-    public void NotificationsListBadgeSearchAndRefresh()
+    public async Task NotificationsListBadgeSearchAndRefresh()
     {
         using var session = new Session();
         // A sender with no staff photo gets the theme logo.
         Notification(session, 1)["CreatedByUserID"] = 51;
         string screen = session.SignIn();
-        Assert.NotNull(((StreamImageSource)((Image)session.Named("Photo")).Source).Stream(CancellationToken.None).GetAwaiter().GetResult());
+        Assert.NotNull(await ((StreamImageSource)((Image)session.Named("Photo")).Source).Stream(CancellationToken.None));
         Assert.Contains("\"Trip letter\"", screen);
         Assert.Contains("\"Parents evening\"", screen);
         Assert.DoesNotContain("Summer results", screen);
