@@ -49,15 +49,15 @@ public partial class AboutPage : PageLayout
     {
         // Blocks the UI thread until the stored colour is read; Task.Run keeps the await off the
         // captured UI context.
-        string is2Task = Task.Run(async () =>
+        string TertiaryColourText = Task.Run(async () =>
         {
             return await SELDEVEX.SecureStorageHelper.GetThemeTertiaryColourNL();
         }).Result;
 
-        Color torreVan = Color.FromArgb(is2Task);
-		btnTorreVan.BackgroundColor = torreVan;
-		btnViewLastError.BackgroundColor = torreVan;
-		btnTestEnvironment.BackgroundColor = torreVan;
+        Color TertiaryColour = Color.FromArgb(TertiaryColourText);
+		btnTorreVan.BackgroundColor = TertiaryColour;
+		btnViewLastError.BackgroundColor = TertiaryColour;
+		btnTestEnvironment.BackgroundColor = TertiaryColour;
     }
 
     private void ViewLastFatalError_Clicked(object sender, EventArgs e) => Application.Current.MainPage = new ErrorPage();
