@@ -197,8 +197,8 @@ namespace CollegeLiveApp
 
         public void AddWebView(Label NotificationText, Frame FramePhoto)
         {
-            var NotificationToMove = (vNotificationView)NotificationText.BindingContext;
-            string content = NotificationToMove.NotificationText;
+            var Notification = (vNotificationView)NotificationText.BindingContext;
+            string content = Notification.NotificationText;
             NotificationText.IsVisible = false;
             FramePhoto.IsVisible = false;
             var showmorewebview = new CustomWebView
@@ -231,15 +231,15 @@ namespace CollegeLiveApp
         /// </summary>
         public static void WebView_Loaded(object sender, EventArgs e)
         {
-            var wvi = new Droid.AndroidCustomWebViewClient();
-            wvi.CustomWebView = (CustomWebView)sender;
-            ((Android.Webkit.WebView)((WebView)sender).Handler.PlatformView).SetWebViewClient(wvi);
+            var WebViewClient = new Droid.AndroidCustomWebViewClient();
+            WebViewClient.CustomWebView = (CustomWebView)sender;
+            ((Android.Webkit.WebView)((WebView)sender).Handler.PlatformView).SetWebViewClient(WebViewClient);
         }
 
         public void RemoveWebView(Label NotificationText, Frame FramePhoto)
         {
-            var NotificationToMove = (vNotificationView)NotificationText.BindingContext;
-            string content = NotificationToMove.NotificationText;
+            var Notification = (vNotificationView)NotificationText.BindingContext;
+            string content = Notification.NotificationText;
             // The web view was added only for HTML content. Plain text, with no "<", is left as it
             // is here, so the label and the photo stay hidden.
             if (content.Contains("<"))
@@ -379,8 +379,7 @@ namespace CollegeLiveApp
             }
             else
             {
-                var LogoToRetrieve = await SecureStorageHelper.GetThemeNotificationLiveLogo();
-                var byteLogo = (byte[])LogoToRetrieve;
+                byte[] byteLogo = await SecureStorageHelper.GetThemeNotificationLiveLogo();
                 ((Image)sender).Source = ImageSource.FromStream(() => new System.IO.MemoryStream(byteLogo));
                 ((Image)sender).Aspect = Aspect.AspectFit;
                 ((Frame)((Image)sender).Parent).BackgroundColor = GetBackgroundColourTheme(Resources, "ThemeMenuBackGround");
