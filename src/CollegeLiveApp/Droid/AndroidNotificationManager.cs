@@ -56,11 +56,11 @@ namespace CollegeLiveApp.Droid
                 // the app.
                 Intent = new(Intent.ActionView);
 
-                Android.Webkit.MimeTypeMap? webkit = Android.Webkit.MimeTypeMap.Singleton;
+                Android.Webkit.MimeTypeMap? mimeTypeMap = Android.Webkit.MimeTypeMap.Singleton;
                 Java.IO.File file = new(FilePath);
                 string Extention = System.IO.Path.GetExtension(FilePath).TrimStart('.');
                 // Unknown extensions give a null MIME type, leaving the viewer chooser to decide.
-                string mimeType = webkit.GetMimeTypeFromExtension(Extention);
+                string mimeType = mimeTypeMap.GetMimeTypeFromExtension(Extention);
                 Android.Net.Uri Uri;
                 if ((int)Android.OS.Build.VERSION.SdkInt >= 24)
                 {
@@ -98,8 +98,8 @@ namespace CollegeLiveApp.Droid
 
             // Channel id must match one created in CreateNotificationChannel, or on API 26+
             // nothing is shown.
-            var HighPriority = (HasAlert == true) ? "HighPriority" : "LowPriority";
-            var builder = new NotificationCompat.Builder(Android.App.Application.Context, HighPriority)
+            var ChannelID = (HasAlert == true) ? "HighPriority" : "LowPriority";
+            var builder = new NotificationCompat.Builder(Android.App.Application.Context, ChannelID)
                                 .SetAutoCancel(true)
                                 .SetContentIntent(pendingIntent)
                                 .SetContentTitle(title)

@@ -19,8 +19,8 @@ namespace CollegeLiveApp.Droid
             {
                 // Polls up to 10 times at 100 ms, about one second, for the page to report a
                 // height; if it is still 0 the view is sized to 0.
-                int I = 10;
-                while (view.ContentHeight == 0 && I-- > 0)
+                int PollsLeft = 10;
+                while (view.ContentHeight == 0 && PollsLeft-- > 0)
                 {
                     await Task.Delay(100);
                 }

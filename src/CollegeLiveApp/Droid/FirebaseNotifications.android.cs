@@ -30,8 +30,7 @@ namespace CollegeLiveApp.Droid
                 string Title = remoteMessage.GetNotification().Title!;
                 string Body = remoteMessage.GetNotification().Body!;
 
-                CollegeLiveApp.Droid.AndroidNotificationManager notificationManager;
-                notificationManager = new CollegeLiveApp.Droid.AndroidNotificationManager();
+                CollegeLiveApp.Droid.AndroidNotificationManager notificationManager = new CollegeLiveApp.Droid.AndroidNotificationManager();
                 notificationManager.CreateNotification(Title, Body, null, null, true);
             }
             base.OnMessageReceived(remoteMessage);
@@ -70,8 +69,7 @@ namespace CollegeLiveApp.Droid
 
         public static void SendNotification(string Title, string Text, byte[]? Photo)
         {
-            CollegeLiveApp.Droid.AndroidNotificationManager notificationManager;
-            notificationManager = new CollegeLiveApp.Droid.AndroidNotificationManager();
+            CollegeLiveApp.Droid.AndroidNotificationManager notificationManager = new CollegeLiveApp.Droid.AndroidNotificationManager();
             notificationManager.CreateNotification(Title, Text, Photo, null, true);
         }
 

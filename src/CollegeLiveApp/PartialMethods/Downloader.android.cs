@@ -51,8 +51,7 @@ namespace CollegeLiveApp.PartialMethods
                 }
                 System.IO.File.WriteAllBytes(DestinationFile, Content);
 
-                CollegeLiveApp.Droid.AndroidNotificationManager notificationManager;
-                notificationManager = new CollegeLiveApp.Droid.AndroidNotificationManager();
+                CollegeLiveApp.Droid.AndroidNotificationManager notificationManager = new CollegeLiveApp.Droid.AndroidNotificationManager();
                 // Tapping the notification opens the saved file through a view intent.
                 notificationManager.CreateNotification("New File Download", @"Click to view " + FileName, null, DestinationFile, false);
                 if (OnFileDownloaded is not null)
