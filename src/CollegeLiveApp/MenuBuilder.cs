@@ -53,23 +53,22 @@ namespace CollegeLiveApp
         /// </summary>
         public async void CreateMenu()
         {
-            String WebAPIURL = string.Empty;
+            String WebAPIMethod = string.Empty;
             // Logged-in users get the full menu; others get the anonymous list from a different
             // endpoint.
             if (await SELDEVEX.CodeLibrary.IsLoggedIn())
             {
-                WebAPIURL = "GetPageMenu";
+                WebAPIMethod = "GetPageMenu";
             }
             else
             {
-                WebAPIURL = "GetPageMenuAnonymous";
+                WebAPIMethod = "GetPageMenuAnonymous";
             }
 
             List<KeyValuePair<string, string>> parameters = new();
-            KeyValuePair<string, string> p0 = new("SearchText", SearchText);
-            parameters.Add(p0);
+            parameters.Add(new("SearchText", SearchText));
            
-            var response = await SELDEVEX.WebAPIRequestHelper.GetRequestAsync("PageBuilder", WebAPIURL, parameters, true);
+            var response = await SELDEVEX.WebAPIRequestHelper.GetRequestAsync("PageBuilder", WebAPIMethod, parameters, true);
 
             if (response.IsSuccessStatusCode)
             {
@@ -295,8 +294,7 @@ namespace CollegeLiveApp
                 // Blocks the calling thread until secure storage returns the name.
                 Task.Run(async () =>
                         {
-                            var StudentFullNameTask = await SELDEVEX.SecureStorageHelper.GetStudentFullName();
-                            return StudentFullName = StudentFullNameTask;
+                            return StudentFullName = await SELDEVEX.SecureStorageHelper.GetStudentFullName();
                         }).Wait();
 
                 if (!string.IsNullOrEmpty(StudentFullName))
@@ -345,8 +343,7 @@ namespace CollegeLiveApp
 
                     Task.Run(async () =>
                         {
-                            var StudentFullNameTask = await SELDEVEX.SecureStorageHelper.GetStudentFullName();
-                            return StudentFullName = StudentFullNameTask;
+                            return StudentFullName = await SELDEVEX.SecureStorageHelper.GetStudentFullName();
                         }).Wait();
 
                     if (!string.IsNullOrEmpty(StudentFullName))

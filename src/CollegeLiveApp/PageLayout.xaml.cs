@@ -36,13 +36,13 @@ public partial class PageLayout : ContentPage
             ((Button)GetTemplateChild("btnLogin")).IsVisible = false;
 
 
-            string ay = await SELDEVEX.SecureStorageHelper.GetAcademicYearCode();
+            string AcademicYearCode = await SELDEVEX.SecureStorageHelper.GetAcademicYearCode();
             // With no stored academic year, the button shows the current year code instead.
-            if (string.IsNullOrEmpty(ay))
+            if (string.IsNullOrEmpty(AcademicYearCode))
             {
-                ay = SELDEVEX.CodeLibrary.GetCurrentAcademicYearCode();
+                AcademicYearCode = SELDEVEX.CodeLibrary.GetCurrentAcademicYearCode();
             }
-            ((Button)GetTemplateChild("btnAcademicYear")).Text = ay;
+            ((Button)GetTemplateChild("btnAcademicYear")).Text = AcademicYearCode;
         }
         else
         {
