@@ -288,13 +288,13 @@ public partial class CustomPage : PageLayout
     /// </summary>
     public void PageAdder(DashboardSectionView DashboardSection, params View[] Controls)
     {
-        var sl = new StackLayout();
+        var SectionStackLayout = new StackLayout();
         foreach (View item in Controls)
         {
-            sl.Children.Add(item);
+            SectionStackLayout.Children.Add(item);
         }
 
-        CustomPageStackLayout.Children.Insert(DashboardSection.DashboardSectionOrder, sl);
+        CustomPageStackLayout.Children.Insert(DashboardSection.DashboardSectionOrder, SectionStackLayout);
     }
 
     /// <summary>
@@ -352,19 +352,19 @@ public partial class CustomPage : PageLayout
 
     public void GenerateErrorMessage(HttpResponseMessage Response, DashboardSectionView DashboardSection)
     {
-        var l = new Label();
+        var lblError = new Label();
 
-        l.Text = "Error Loading: " + Response.ReasonPhrase;
+        lblError.Text = "Error Loading: " + Response.ReasonPhrase;
         var SectionFrame = new Frame
         {
             Margin = 5,
             CornerRadius = 5,
             BorderColor = Colors.Black,
-            Content = l
+            Content = lblError
         };
         // The label is inserted on its own, not inside SectionFrame, and it takes the section's
         // slot.
-        CustomPageStackLayout.Children.Insert(DashboardSection.DashboardSectionOrder, l);
+        CustomPageStackLayout.Children.Insert(DashboardSection.DashboardSectionOrder, lblError);
     }
 
     /// <summary>
@@ -651,37 +651,37 @@ public partial class CustomPage : PageLayout
         if (!string.IsNullOrEmpty(DashboardSection.DashboardSectionDescription))
         {
 
-            var l = new Label();
-            l.TextType = TextType.Html;
-            l.Margin = new Thickness(0, 5, 0, 0);
-            l.Text = DashboardSection.DashboardSectionDescription;
-            l.FontSize = 12;
+            var lblDescription = new Label();
+            lblDescription.TextType = TextType.Html;
+            lblDescription.Margin = new Thickness(0, 5, 0, 0);
+            lblDescription.Text = DashboardSection.DashboardSectionDescription;
+            lblDescription.FontSize = 12;
 
-            if (l.Text.StartsWith("<"))
+            if (lblDescription.Text.StartsWith("<"))
             {
-                l.TextType = TextType.Html;
+                lblDescription.TextType = TextType.Html;
             }
 
-            StackLayout.Children.Add(l);
+            StackLayout.Children.Add(lblDescription);
         }
 
         if (PageBuilderGrid.DashboardSectionGridView.Count == 0)
         {
-            var l = new Label();
-            l.TextColor = Colors.Black;
-            l.BackgroundColor = Colors.White;
-            l.Text = "The Section Contains no Data";
-            var f = new Frame
+            var lblNoData = new Label();
+            lblNoData.TextColor = Colors.Black;
+            lblNoData.BackgroundColor = Colors.White;
+            lblNoData.Text = "The Section Contains no Data";
+            var FrameNoData = new Frame
             {
                 Margin = 0,
                 CornerRadius = 5,
                 BorderColor = Colors.Black,
-                Content = l,
+                Content = lblNoData,
                 HasShadow = false
 
             };
 
-            StackLayout.Children.Add(f);
+            StackLayout.Children.Add(FrameNoData);
 
         }
 
@@ -703,11 +703,11 @@ public partial class CustomPage : PageLayout
             // a 1080 px screen at density 2.625 is 411.43 units wide. With spacing 10, padding 20
             // on each side and the fixed 30 taken off, that leaves 331.43 units, split into 110.48
             // and 220.95.
-            var first = LabelWidthRequest(Grid, FrameGrid, 1, 3);
-            var second = LabelWidthRequest(Grid, FrameGrid, 2, 3);
+            var LabelColumnWidth = LabelWidthRequest(Grid, FrameGrid, 1, 3);
+            var ValueColumnWidth = LabelWidthRequest(Grid, FrameGrid, 2, 3);
 
-            Grid.ColumnDefinitions.Add(new ColumnDefinition { Width = first });
-            Grid.ColumnDefinitions.Add(new ColumnDefinition { Width = second });
+            Grid.ColumnDefinitions.Add(new ColumnDefinition { Width = LabelColumnWidth });
+            Grid.ColumnDefinitions.Add(new ColumnDefinition { Width = ValueColumnWidth });
 
             var RowNumber = 0;
 
@@ -1466,14 +1466,14 @@ public partial class CustomPage : PageLayout
             {
                 SaveButton.Text = "Submitted Unsuccessfully";
                 var LabelText = LabelWarningMessage.Text;
-                var DynamicId = "If you still wish to save then press the button again.";
-                LabelWarningMessage.Text = TemplateRequiredCheck.Message + Environment.NewLine + DynamicId;
+                var RetrySentence = "If you still wish to save then press the button again.";
+                LabelWarningMessage.Text = TemplateRequiredCheck.Message + Environment.NewLine + RetrySentence;
                 LabelWarningMessage.HeightRequest = 60;
                 SaveButton.BackgroundColor = Colors.Orange;
 
                 // The previous label text tells whether the warning was already shown. Only a
                 // second press with the same sentence falls through to the save.
-                if (string.IsNullOrEmpty(LabelText) || !LabelText.Contains(DynamicId))
+                if (string.IsNullOrEmpty(LabelText) || !LabelText.Contains(RetrySentence))
                 {
                     SaveButton.IsEnabled = true;
                     return;
@@ -1661,21 +1661,21 @@ public partial class CustomPage : PageLayout
 
             if (EditableSectionViewModel.EditableSections.Count == 0)
             {
-                var l = new Label();
-                l.TextColor = Colors.Black;
-                l.BackgroundColor = Colors.White;
-                l.Text = "The Section Contains no Data";
-                var f = new Frame
+                var lblNoData = new Label();
+                lblNoData.TextColor = Colors.Black;
+                lblNoData.BackgroundColor = Colors.White;
+                lblNoData.Text = "The Section Contains no Data";
+                var FrameNoData = new Frame
                 {
                     Margin = 0,
                     CornerRadius = 5,
                     BorderColor = Colors.Black,
-                    Content = l,
+                    Content = lblNoData,
                     HasShadow = false
 
                 };
 
-                SectionStackLayout.Children.Add(f);
+                SectionStackLayout.Children.Add(FrameNoData);
 
             }
         }
