@@ -10,17 +10,8 @@ namespace CollegeLiveApp
     /// </summary>
     public class DashboardSectionView : baseView
     {
-        /// <summary>
-        /// Original type: int.
-        /// </summary>
         public int DashboardSectionID { get; set; }
-        /// <summary>
-        /// Original type: int.
-        /// </summary>
         public int DashboardID { get; set; }
-        /// <summary>
-        /// Original type: int.
-        /// </summary>
         public int DashboardSectionTypeID { get; set; }
         /// <summary>
         /// Type code and display name kept alongside DashboardSectionTypeID; both are null until
@@ -28,21 +19,9 @@ namespace CollegeLiveApp
         /// </summary>
         public string DashboardSectionTypeCode { get; set; }
         public string DashboardSectionTypeName { get; set; }
-        /// <summary>
-        /// Original type: string.
-        /// </summary>
         public string DashboardSectionName { get; set; }
-        /// <summary>
-        /// Original type: string.
-        /// </summary>
         public string DashboardSectionDescription { get; set; }
-        /// <summary>
-        /// Original type: string.
-        /// </summary>
         public string SQLQuery { get; set; }
-        /// <summary>
-        /// Original type: int.
-        /// </summary>
         public int? DatasourceID { get; set; }
         /// <summary>
         /// Connection details for the datasource. DatasourceID is nullable and these strings have
@@ -57,13 +36,7 @@ namespace CollegeLiveApp
         /// Defaults to false when not set.
         /// </summary>
         public bool DatasourceWindowsAuthentication { get; set; }
-        /// <summary>
-        /// Original type: int.
-        /// </summary>
         public int DashboardSectionOrder { get; set; }
-        /// <summary>
-        /// Original type: bool.
-        /// </summary>
         public bool DashboardSectionEnabled { get; set; }
         /// <summary>
         /// Gets or sets the width.
