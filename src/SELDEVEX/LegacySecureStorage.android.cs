@@ -23,7 +23,7 @@ namespace SELDEVEX
             string value;
 
             // A new lock object each call gives no mutual exclusion between calls.
-            object l_lockObject = new();
+            object lockObject = new();
 
             string? base64CipherText = Preferences.Get(key, null, Alias);
 
@@ -35,7 +35,7 @@ namespace SELDEVEX
             else
             {
                 byte[] encryptedBuffer = Convert.FromBase64String(base64CipherText);
-                lock (l_lockObject)
+                lock (lockObject)
                 {
                     var keyStorage = new AndroidKeyStore(Android.App.Application.Context, Alias, false);
                     value = keyStorage.Decrypt(encryptedBuffer);
