@@ -303,15 +303,15 @@ public partial class CustomPage : PageLayout
     /// </summary>
     private async void ButtonShowGrid_Clicked(object sender, EventArgs e)
     {
-        Button buttonShowDocument = (Button)sender;
+        Button ButtonShowGrid = (Button)sender;
 
-        var DashboardSectionFrame = buttonShowDocument.Parent as Microsoft.Maui.Controls.Frame;
+        var DashboardSectionFrame = ButtonShowGrid.Parent as Microsoft.Maui.Controls.Frame;
         DashboardSectionFrame.IsVisible = false;
         DashboardSectionFrame.HeightRequest = 0;
-        buttonShowDocument.IsVisible = false;
-        buttonShowDocument.HeightRequest = 0;
+        ButtonShowGrid.IsVisible = false;
+        ButtonShowGrid.HeightRequest = 0;
 
-        var DashboardSection = (DashboardSectionView)buttonShowDocument.BindingContext;
+        var DashboardSection = (DashboardSectionView)ButtonShowGrid.BindingContext;
         DashboardSection.ShowOnPageLoad = true;
 
         // Removes the "Show" wrapper. The frame and button were already hidden so nothing flickers

@@ -246,15 +246,15 @@ namespace CollegeLiveApp
             {
                 NotificationText.IsVisible = true;
                 FramePhoto.IsVisible = true;
-                Grid gridSummaryList = (Grid)NotificationText.Parent;
+                Grid GridNotification = (Grid)NotificationText.Parent;
                 // The children are walked in reverse order so that removing items does not disturb
                 // the walk. The match is on the type name, so a subclass named differently is not
                 // removed.
-                foreach (var child in gridSummaryList.Children.Reverse())
+                foreach (var child in GridNotification.Children.Reverse())
                 {
                     if (child.GetType().Name == "CustomWebView")
                     {
-                        gridSummaryList.Children.Remove(child);
+                        GridNotification.Children.Remove(child);
                     }
                 }
             }

@@ -184,7 +184,7 @@ namespace CollegeLiveApp
             TapGestureRecognizer.Tapped += (s, e) => BorderMenu_Clicked(s, e);
             MenuBorder.GestureRecognizers.Add(TapGestureRecognizer);
 
-            var vsl = new VerticalStackLayout
+            var MenuStackLayout = new VerticalStackLayout
             {
                 VerticalOptions = LayoutOptions.Center,
             };
@@ -208,7 +208,7 @@ namespace CollegeLiveApp
                 lblPageMenu.TextColor = Color.FromArgb(PageMenu.TextColour);
             }
 
-            vsl.Children.Add(lblPageMenu);
+            MenuStackLayout.Children.Add(lblPageMenu);
 
             if (PageMenu.PageMenuIcon is not null)
             {
@@ -222,10 +222,10 @@ namespace CollegeLiveApp
                     Source = ImageSource.FromStream(() => new MemoryStream(PageMenu.PageMenuIcon))
                 };
 
-                vsl.Children.Add(imgIcon);
+                MenuStackLayout.Children.Add(imgIcon);
             }
 
-            MenuBorder.Content = vsl;
+            MenuBorder.Content = MenuStackLayout;
 
             if (MenuCount % ColumnCount == 0)
             {
