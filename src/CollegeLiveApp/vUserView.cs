@@ -47,7 +47,7 @@ namespace CollegeLiveApp
         /// <summary>
         /// The maximum int length, so this limit never rejects anything in practice.
         /// </summary>
-        [StringLength(2147483647)]
+        [StringLength(int.MaxValue)]
         public String StudentRef { get; set; }
         public Boolean IsStaff { get; set; }
         /// <summary>
