@@ -639,7 +639,7 @@ public partial class CustomPage : PageLayout
                 }
                 else
                 {
-                    PageBuilderGrid.DashboardSectionGridView = PageBuilderGrid.DashboardSectionGridView.Where(a => (string.Format(GridColumn.Format, a.GetType().GetProperty(GridFilter.ColumnID).GetValue(a)).ToString() == GridFilter.Filter)).ToList();
+                    PageBuilderGrid.DashboardSectionGridView = PageBuilderGrid.DashboardSectionGridView.Where(a => (string.Format(GridColumn.Format, a.GetType().GetProperty(GridFilter.ColumnID).GetValue(a)) == GridFilter.Filter)).ToList();
                 }
             }
 

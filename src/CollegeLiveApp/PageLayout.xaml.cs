@@ -257,7 +257,7 @@ public partial class PageLayout : ContentPage
     /// </summary>
     public static Microsoft.Maui.Graphics.Color GetBackgroundColourTheme(ResourceDictionary Resource, string ThemeName)
     {
-        return Microsoft.Maui.Graphics.Color.FromArgb(((Style)Resource[ThemeName]).Setters.Where(a => ((Setter)a).Property == VisualElement.BackgroundColorProperty).FirstOrDefault().Value.ToString());
+        return Microsoft.Maui.Graphics.Color.FromArgb(((Style)Resource[ThemeName]).Setters.Where(a => a.Property == VisualElement.BackgroundColorProperty).FirstOrDefault().Value.ToString());
     }
 
     /// <summary>
@@ -266,6 +266,6 @@ public partial class PageLayout : ContentPage
     /// </summary>
     public static Microsoft.Maui.Graphics.Color GetTextColourTheme(ResourceDictionary Resource, string ThemeName)
     {
-        return Microsoft.Maui.Graphics.Color.FromArgb(((Style)Resource[ThemeName]).Setters.Where(a => ((Setter)a).Property == Button.TextColorProperty).FirstOrDefault().Value.ToString());
+        return Microsoft.Maui.Graphics.Color.FromArgb(((Style)Resource[ThemeName]).Setters.Where(a => a.Property == Button.TextColorProperty).FirstOrDefault().Value.ToString());
     }
 }
