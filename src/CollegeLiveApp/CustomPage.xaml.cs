@@ -1441,11 +1441,9 @@ public partial class CustomPage : PageLayout
         SaveButton.IsEnabled = false;
         SaveButton.Text = "Saving...";
         vActionView vActionView = (vActionView)SaveButton.BindingContext;
-        HttpResponseMessage Response = new HttpResponseMessage();
-
         var IsLoggedIn = await CodeLibrary.IsLoggedIn();
 
-        Response = await SELDEVEX.WebAPIRequestHelper.PostRequestAsync("PageBuilder", "CheckActionRequiredFields" + (IsLoggedIn ? string.Empty : "Anonymous"), vActionView, true);
+        HttpResponseMessage Response = await SELDEVEX.WebAPIRequestHelper.PostRequestAsync("PageBuilder", "CheckActionRequiredFields" + (IsLoggedIn ? string.Empty : "Anonymous"), vActionView, true);
 
         if (Response.IsSuccessStatusCode)
         {
@@ -2133,9 +2131,7 @@ public partial class CustomPage : PageLayout
 
         EditableSectionView EditableSectionView = (EditableSectionView)SaveButton.BindingContext;
         EditableSectionViewModel.EditableSectionView = EditableSectionView;
-        HttpResponseMessage Response = new HttpResponseMessage();
-
-        Response = await WebAPIRequestHelper.PostRequestAsync("PageBuilder", "SaveEditableSection", EditableSectionViewModel ,true);
+        HttpResponseMessage Response = await WebAPIRequestHelper.PostRequestAsync("PageBuilder", "SaveEditableSection", EditableSectionViewModel ,true);
 
         if (Response.IsSuccessStatusCode)
         {
@@ -2228,9 +2224,7 @@ public partial class CustomPage : PageLayout
         { 
             if (EditableSectionView.ID > 0)
             {
-                HttpResponseMessage Response = new HttpResponseMessage();
-
-                Response = await SELDEVEX.WebAPIRequestHelper.PostRequestAsync("PageBuilder", "DeleteEditableSection", EditableSectionViewModel, true);
+                HttpResponseMessage Response = await SELDEVEX.WebAPIRequestHelper.PostRequestAsync("PageBuilder", "DeleteEditableSection", EditableSectionViewModel, true);
                 if (!Response.IsSuccessStatusCode)
                 {
                     return;
