@@ -347,8 +347,7 @@ namespace CollegeLiveApp
             {
                 string AttachmentID = Attachment.AttachmentID.ToString();
                 List<KeyValuePair<string, string>> Params = new List<KeyValuePair<string, string>>();
-                var Part1 = new KeyValuePair<string, string>("AttachmentID", AttachmentID);
-                Params.Add(Part1);
+                Params.Add(new KeyValuePair<string, string>("AttachmentID", AttachmentID));
                 Downloader Downloader = new Downloader();
                 await Downloader.DownloadFile("NotificationLive", "DownloadNotificationAttachment", Params);
             }
